@@ -1,0 +1,9 @@
+namespace IndieEngine.IndieEngine.Components
+{
+    /// <summary>
+    /// Has no members or behaviour.
+    /// </summary>
+    class UIJoinScreenComponent
+    {
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
+using IndieEngine;
+using IndieEngine.Components.UI;
+using IndieEngine.Components;
+
+namespace GameSample
+{
+    public class UICreditsMenuComponent : UIMenuComponent
+    {
+        static Texture2D CreditsBackground;
+
+        static public void LoadContent()
+        {
+            CreditsBackground = TheGame.Get.Content.Load<Texture2D>("menu/options_background");
+        }
+
+        public UICreditsMenuComponent(GameObject owner)
+            : base(owner)
+        {
+            new UIImage(Root, CreditsBackground);
+
+            UIText text3 = new UIText(Root, "Game development:");
+            text3.SetFont("small");
+            text3.FontSize = 0.83f;
+            text3.Position = new Vector2(0, -110);
+
+            UIText text4 = new UIText(Root, "Alex Example");
+            text4.FontSize = 0.7f;
+            text4.Position = new Vector2(0, -70);
+            UIText text4b = new UIText(Root, "as");
+            text4b.SetFont("small");
+            text4b.FontSize = 0.83f;
+            text4b.Position = new Vector2(0, -37);
+            UIText text4a = new UIText(Root, "Northwind Interactive");
+            text4a.FontSize = 0.7f;
+            text4a.Position = new Vector2(0, 0);
+
+            UIText text5 = new UIText(Root, "Music:");
+            text5.SetFont("small");
+            text5.FontSize = 0.83f;
+            text5.Position = new Vector2(0, 60);
+
+            UIText text6 = new UIText(Root, "Chris Sample");
+            text6.FontSize = 0.7f;
+            text6.Position = new Vector2(0, 100);
+        }
+
+        protected override void ProcessAction(string action)
+        {
+            if (action.Equals("menu_back"))
+            {
+                owner.ProcessAction(action);
+                // Locks the main controller after handing back, so the same back press is not also
+                // handled by the menu that receives it.
+                IndieEngine.InputModule.Get.MainController.Locked = true; //without this, we check for keypressesm the 'if' is true and all is well with the world
+            }
+            else base.ProcessAction(action);
+        }
+    }
+}
