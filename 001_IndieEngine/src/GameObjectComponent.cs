@@ -79,5 +79,23 @@ namespace IndieEngine
         public virtual void Clear()
         {
         }
+
+        /// <summary>
+        /// Throws when the owner lacks a component of one of the required types.
+        /// </summary>
+        public void CheckRequiredComponents()
+        {
+            if (requiredComponents == null)
+                return;
+            foreach (Type requiredType in requiredComponents)
+            {
+                bool found = false;
+                GameObjectComponent component;
+                for (int i = 0; (component = owner.FindComponentByType<GameObjectComponent>(i)) != null; i++)
+                    found |= requiredType.IsInstanceOfType(component);
+                if (!found)
+                    throw new Exception(GetType().Name + " requires a " + requiredType.Name);
+            }
+        }
     }
 }

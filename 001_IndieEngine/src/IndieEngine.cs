@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
      
 using System.Threading;
@@ -98,8 +97,6 @@ namespace IndieEngine
 			IsMouseVisible = true;
 			Content.RootDirectory = "Content";
 
-			parseArguments(arguments);
-
 			//fixed time step must be SET to false when using multithreading, framework doesn't like it otherwise
 			IsFixedTimeStep = false;
 
@@ -115,6 +112,9 @@ namespace IndieEngine
 			new MusicModule();
 			new SoundModule();
 			Profiler.CreateProfilers();
+
+			// Parsed once the modules exist, since -video changes the graphics settings.
+			parseArguments(arguments);
 
 			//Thread index 0
 			mainThread = Thread.CurrentThread;
@@ -833,10 +833,12 @@ namespace IndieEngine
 
 			Profiler.start("GraphicsModule.DrawGame2D");
 
+			spriteBatch.Begin();
 			foreach (Drawable2D drawable in drawablesGame2D)
 			{
 				drawable.Draw(D2CameraOffset);
 			}
+			spriteBatch.End();
 
 			Profiler.end("GraphicsModule.DrawGame2D");
 
@@ -868,10 +870,12 @@ namespace IndieEngine
 
 			// The UI is drawn after bloom and distortion with no offset, so D2CameraOffset and the
 			// post effects do not touch it.
+			spriteBatch.Begin();
 			foreach (Drawable2D drawable in drawablesUI2D)
 			{
 				drawable.Draw(Vector2.Zero);
 			}
+			spriteBatch.End();
 
 			Profiler.end("GraphicsModule.DrawUI2D");
 

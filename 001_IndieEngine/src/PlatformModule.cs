@@ -85,9 +85,9 @@ namespace IndieEngine
                 return "AI Player";
             }
 
-            if (Gamer.SignedInGamers[controller.GetControllerType] != null)
+            if (Gamer.SignedInGamers[(PlayerIndex)controller.GetControllerType] != null)
             {
-                return Gamer.SignedInGamers[controller.GetControllerType].Gamertag;
+                return Gamer.SignedInGamers[(PlayerIndex)controller.GetControllerType].Gamertag;
             }
             return appendControllerType(controller);
         }

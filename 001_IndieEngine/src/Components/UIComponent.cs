@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using IndieEngine.Components.UI;
-using IndieEngine.Core;
 
 namespace IndieEngine.Components
 {
@@ -52,7 +51,7 @@ namespace IndieEngine.Components
 
             Root.Size = new Vector2(safeArea.Width, safeArea.Height);
                     
-            GraphicsModule.Get.AddDrawable2D(this);
+            GraphicsModule.Get.AddDrawableUI2D(this);
         }
 
         public override void PreUpdate()
@@ -96,12 +95,12 @@ namespace IndieEngine.Components
             animationsToBePlayed.Add(animation);
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
             // All animations step before finished ones are removed, so a finished animation
             // applies its last frame first.
             foreach (UIAnimation animation in playedAnimations)
-                animation.Update(gameTime);
+                animation.Update(timeSpan);
 
             // Remove animations that are finished
             for (int i = 0; i < playedAnimations.Count; i++)
@@ -116,7 +115,7 @@ namespace IndieEngine.Components
             }
         }
 
-        public virtual void Draw()
+        public virtual void Draw(Vector2 screenOffset)
         {
             if (isHidden || !Enabled)
                 return;

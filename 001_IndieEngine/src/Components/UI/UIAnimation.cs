@@ -110,9 +110,9 @@ namespace IndieEngine.Components.UI
         /// With looping on, one wrap subtracts the length once. Example: length 2, time 2.5 gives
         /// 0.5 and the key indices go back to the first key.
         /// </summary>
-        public void Update(GameTime gameTime)
+        public void Update(TimeSpan timeSpan)
         {
-            time += gameTime.ElapsedSeconds();
+            time += timeSpan.TotalSecondsF();
 
             if (time > totalTime && isLooped)
             {

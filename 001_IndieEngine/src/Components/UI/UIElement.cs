@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using IndieEngine.Components;
-using IndieEngine.Core;
 
 namespace IndieEngine.Components.UI
 {

@@ -53,7 +53,7 @@ namespace IndieEngine.Components.UI
                 return;
 
             // Debug overlay showing the group's box in faint gray.
-            if (DebugComponent.Get.DrawUIGroups)
+            if (DebugComponent.Get.DrawD2Groups)
                 GraphicsModule.Get.SpriteBatch.Draw(RenderTools.WhiteSquareTexture,
                     new Rectangle((int)positionDrawValue.X, (int)positionDrawValue.Y, (int)(sizeDrawValue.X * scaleDrawValue), (int)(sizeDrawValue.Y * scaleDrawValue)), new Color(Color.Gray, 20));
 

@@ -5,7 +5,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using IndieEngine.Core;
 using IndieEngine.Components;
 
 namespace IndieEngine.Components.UI

@@ -1,0 +1,214 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using IndieEngine;
+using IndieEngine.Components;
+using IndieEngine.Components.D2;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Tests
+{
+    public class EngineTests
+    {
+        class CountingComponent : GameObjectComponent
+        {
+            public int Updates;
+            public bool Cleared;
+            public CountingComponent(GameObject owner) : base(owner) { }
+            public override void Update(TimeSpan timeSpan) { Updates++; }
+            public override void Clear() { Cleared = true; }
+        }
+
+        [Fact]
+        public void EngineProgramOpensItsWindowAndKeepsRunning()
+        {
+            string program = Path.Combine(AppContext.BaseDirectory, "IndieEngine.dll");
+            var start = new ProcessStartInfo("dotnet", "\"" + program + "\"") { WorkingDirectory = AppContext.BaseDirectory };
+            using (Process process = Process.Start(start))
+            {
+                bool exited = process.WaitForExit(6000);
+                if (!exited)
+                    process.Kill();
+                Assert.False(exited, "the engine program stopped on its own");
+            }
+            int before = GameHost.Run(() => GameHost.Game.UpdateCounter);
+            GameHost.Frames(3);
+            Assert.Equal(before + 3, GameHost.Run(() => GameHost.Game.UpdateCounter));
+        }
+
+        [Fact]
+        public void AddedAndRemovedObjectsWaitForTheNextUpdate()
+        {
+            CountingComponent counter = GameHost.Run(() =>
+            {
+                GameObject gameObject = new GameObject { Name = "counted" };
+                return new CountingComponent(gameObject);
+            });
+            Assert.Equal(0, counter.Updates);
+            GameHost.Frames(1);
+            Assert.Equal(1, counter.Updates);
+
+            GameHost.Run(() => GameHost.Game.RemoveGameObject(counter.Owner));
+            Assert.False(counter.Cleared);
+            GameHost.Frames(2);
+            Assert.True(counter.Cleared);
+            Assert.Equal(1, counter.Updates);
+            Assert.Null(GameHost.Run(() => GameHost.Game.FindGameObject("counted")));
+        }
+
+        [Fact]
+        public void PauseIsAppliedOnTheNextUpdateAndStopsObjectsThatDoNotIgnoreIt()
+        {
+            var (paused, unpaused) = GameHost.Run(() =>
+                (new CountingComponent(new GameObject()), new CountingComponent(new GameObject { UpdateThoughPaused = true })));
+            GameHost.Frames(1);
+
+            GameHost.Run(() => GameHost.Game.IsPaused = true);
+            Assert.False(GameHost.Run(() => GameHost.Game.IsPaused));
+            GameHost.Frames(2);
+            Assert.True(GameHost.Run(() => GameHost.Game.IsPaused));
+            Assert.Equal(1, paused.Updates);
+            Assert.Equal(3, unpaused.Updates);
+
+            GameHost.Run(() => GameHost.Game.IsPaused = false);
+            GameHost.Frames(1);
+            Assert.Equal(2, paused.Updates);
+        }
+
+        [Fact]
+        public void ClearEmptiesTheGameThenRunsTheCallback()
+        {
+            bool called = false;
+            bool oldObjectGone = false;
+            GameHost.Run(() =>
+            {
+                new GameObject { Name = "before clear" };
+                GameHost.Game.IsPaused = true;
+                GameHost.Game.Clear(() =>
+                {
+                    called = true;
+                    oldObjectGone = GameHost.Game.FindGameObject("before clear") == null;
+                });
+            });
+            Assert.False(called);
+            GameHost.Frames(1);
+            Assert.True(called);
+            Assert.True(oldObjectGone);
+            Assert.False(GameHost.Run(() => GameHost.Game.IsPaused));
+        }
+
+        [Fact]
+        public void ControllerReadsBoundKeysAndThrustOnlyOnTheFirstFrame()
+        {
+            const int action = 990001;
+            GameHost.Run(() =>
+            {
+                Controller.DeclareGameAction(action);
+                Controller.AddControlEntry(action, 45 + (int)Keys.F9);
+                Controller.AddControlEntry(action, (int)Controller.ControlKey.PadX);
+            });
+            Controller keyboard = GameHost.Run(() => InputModule.Get.MainController);
+            Assert.Equal(Controller.ControllerType.Keyboard, keyboard.GetControllerType);
+
+            GameHost.Hold(Keys.F9);
+            GameHost.Frames(1);
+            Assert.True(GameHost.Run(() => keyboard.getBool(action, true)));
+            GameHost.Frames(1);
+            Assert.True(GameHost.Run(() => keyboard.getBool(action)));
+            Assert.False(GameHost.Run(() => keyboard.getBool(action, true)));
+            GameHost.Hold();
+            GameHost.Frames(1);
+            Assert.False(GameHost.Run(() => keyboard.getBool(action)));
+
+            GameHost.Hold(Keys.Down);
+            GameHost.Frames(1);
+            Assert.Equal(-1, GameHost.Run(() => keyboard.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveY)));
+            GameHost.Frames(1);
+            Assert.Equal(0, GameHost.Run(() => keyboard.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveY)));
+            GameHost.Hold();
+        }
+
+        class Machine : StateMachineComponent
+        {
+            public string Log = "";
+            public Machine(GameObject owner) : base(owner) { }
+        }
+        class First : StateMachineComponent.State
+        {
+            public First(Machine machine) : base(machine) { }
+            public override void OnEnter(StateMachineComponent.State previous) { MachineAs<Machine>().Log += "enter first;"; }
+            public override void OnLeave(StateMachineComponent.State next) { MachineAs<Machine>().Log += "leave first;"; }
+        }
+        class Second : StateMachineComponent.State
+        {
+            public Second(Machine machine) : base(machine) { }
+            public override void OnEnter(StateMachineComponent.State previous) { MachineAs<Machine>().Log += "enter second after " + previous.GetType().Name + ";"; }
+        }
+
+        [Fact]
+        public void StateMachineEntersTheFirstStateAndShiftsOnTheNextUpdate()
+        {
+            Machine machine = GameHost.Run(() =>
+            {
+                Machine m = new Machine(new GameObject());
+                new First(m);
+                new Second(m);
+                return m;
+            });
+            GameHost.Frames(1);
+            Assert.IsType<First>(GameHost.Run(() => machine.CurrentState));
+
+            GameHost.Run(() => machine.Shift(typeof(Second)));
+            Assert.IsType<First>(GameHost.Run(() => machine.CurrentState));
+            GameHost.Frames(1);
+            Assert.IsType<Second>(GameHost.Run(() => machine.CurrentState));
+            Assert.Equal("enter first;leave first;enter second after First;", machine.Log);
+            Assert.Throws<Exception>(() => GameHost.Run(() => machine.Shift(typeof(Machine))));
+        }
+
+        [Fact]
+        public void TextWrapsAtWordsWithinItsWidth()
+        {
+            GameHost.Run(() =>
+            {
+                D2Text text = new D2Text(null, "one two three");
+                text.SetFont("smallest");
+                Assert.Equal(1, text.NewLinesCount);
+
+                float oneTwo = text.Font.MeasureString("one two").X;
+                text.Size = new Vector2(oneTwo + 1, 100);
+                Assert.Equal(2, text.NewLinesCount);
+
+                text.SetText("one\ntwo");
+                Assert.Equal(2, text.NewLinesCount);
+
+                // A word wider than the box keeps a line of its own, whole.
+                text.Size = new Vector2(1, 100);
+                text.SetText("three");
+                Assert.Equal(1, text.NewLinesCount);
+            });
+        }
+
+        [Fact]
+        public void StorageModuleSavesAndLoadsItsFile()
+        {
+            StorageData data = new StorageData();
+            data.StoreValue("level", 7);
+            data.StoreValue("name", "tester");
+            StorageModule storage = GameHost.Run(() => StorageModule.Get);
+
+            storage.SaveData(data, true);
+            while (storage.IsWorking)
+                System.Threading.Thread.Sleep(10);
+            storage.LoadData(true);
+            while (storage.IsWorking)
+                System.Threading.Thread.Sleep(10);
+
+            Assert.NotSame(data, storage.StorageData);
+            Assert.Equal(7, storage.StorageData.GetIntValue("level", 0));
+            Assert.Equal("tester", storage.StorageData.GetStringValue("name", ""));
+        }
+    }
+}
