@@ -14,7 +14,7 @@ namespace Tests
 {
     /// <summary>
     /// IndieGame is a singleton bound to the thread that made its window, so all tests share one
-    /// game that lives on its own thread; tests hand work to that thread and step it frame by frame.
+    /// game, TheGame as the game program makes it, that lives on its own thread; tests hand work to that thread and step it frame by frame.
     /// </summary>
     public static class GameHost
     {
@@ -101,7 +101,7 @@ namespace Tests
 
         static IndieGame CreateGame()
         {
-            IndieGame game = new IndieGame(new string[0]);
+            IndieGame game = new GameSample.TheGame(new string[0]);
             // From here on the keyboard reports the keys the tests hold.
             typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
             game.RunOneFrame();

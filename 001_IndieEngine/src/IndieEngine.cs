@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
+using SynapseGaming.LightingSystem.Core;
 /* ============================================================
 * 
 * Module: IndieEngine.cs
@@ -644,6 +645,11 @@ namespace IndieEngine
 		public GraphicsDevice GraphicsDevice { get { return graphics.GraphicsDevice; } }
 		public SpriteBatch SpriteBatch { get { return spriteBatch; } }
 		public bool BloomEnabled { get; set; }
+		/// <summary>
+		/// The 3D scene: the lights and models that the games submit, and their environment.
+		/// </summary>
+		public SceneInterface SceneInterface { get; private set; }
+		public SceneEnvironment SceneEnvironment { get; set; }
 		public Vector2 D2CameraOffset { get; set; }
 		/// <summary>
 		/// Setting false does nothing. Setting true copies position, rotation and field of view
@@ -687,6 +693,8 @@ namespace IndieEngine
 			graphics.PreferredBackBufferFormat = SurfaceFormat.Color;
 			graphics.PreparingDeviceSettings += new EventHandler<PreparingDeviceSettingsEventArgs>(graphics_PreparingDeviceSettings);
 			
+			SceneInterface = new SceneInterface();
+
 			//Free camera init.
 			freeCamera = new Camera();
 			
@@ -971,7 +979,8 @@ namespace IndieEngine
 				cameras.RemoveRange(1, cameras.Count - 1);
 			}
 			activeCameraIndex = 0;
-			
+			SceneInterface.Clear();
+			SceneEnvironment = null;
 		}
 
 		public void SetBloomSettings(BloomComponent.BloomSettings settings)

@@ -65,14 +65,14 @@ namespace GameSample
                 {
                 }
 
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
 
                     AnagramsGame mg = ((StateMachine)machine).mg;
 
                     bool quit = false;
-                    if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey(ControlKey.developerAction))
+                    if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Keys.F5))
                     {
                         quit = true;
                     }
@@ -90,9 +90,9 @@ namespace GameSample
                         // The end text reports only player 0's points, even in a two-player game.
                         machine.FindStateByType<GameFinishedState>().singlePlayerEndText =
                         "Game finished!\n" +
-                        "Your score: " + mg.points[0] + "/" + WordsLimit + ".";
+                        "Your score: " + mg.playerScores[0] + "/" + WordsLimit + ".";
 
-                        Switch(typeof(GameFinishedState));
+                        Shift(typeof(GameFinishedState));
                         return;
                     }
 
@@ -103,14 +103,14 @@ namespace GameSample
                         Controller c = TheGame.Get.Players[i];
                         // The thumbstick takes priority, and the d-pad is read only when the stick
                         // gave no step this frame.
-                        int delta = c.GetAxisChange(ControlAxis.thumbStickLeftX);
+                        int delta = c.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveX);
                         if (delta != 0)
                         {
                             mg.activeLetters[i] += delta;
                         }
                         else
                         {
-                            mg.activeLetters[i] += c.GetAxisChange(ControlAxis.dpadX);
+                            mg.activeLetters[i] += c.GetAxisChange((int)TheGame.Actions.DirectionalX);
                         }
                         // The selection wraps at both ends. With an empty hand, Count - 1 is -1,
                         // so the index rests at -1 and is never used, because picking requires
@@ -121,7 +121,7 @@ namespace GameSample
                         // Picking moves the selected hand block to the end of the word. The index
                         // may now point one past the end of the hand, but the wrap above corrects
                         // it next frame before it is used again.
-                        if (c.getBool(ControlKey.rotateLeft, true) && mg.hands[i].Count > 0)
+                        if (c.getBool((int)TheGame.Actions.MainAction, true) && mg.hands[i].Count > 0)
                         {
                             Block b = mg.hands[i][mg.activeLetters[i]];
                             mg.hands[i].Remove(b);
@@ -129,7 +129,7 @@ namespace GameSample
                         }
                         // Removing always takes the last letter of the word, so letters come off
                         // in reverse order of picking.
-                        if (c.getBool(ControlKey.rotateRight, true) && mg.words[i].Count > 0)
+                        if (c.getBool((int)WordPuzzleGame.Actions.RemoveLetter, true) && mg.words[i].Count > 0)
                         {
                             Block b = mg.words[i].Last();
                             mg.words[i].Remove(b);
@@ -138,7 +138,7 @@ namespace GameSample
 
                         // A word can only be confirmed once every letter has been used, so its
                         // length always matches theWord.
-                        if (c.getBool(ControlKey.accept, true) && mg.hands[i].Count == 0)
+                        if (c.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) && mg.hands[i].Count == 0)
                         {
                             string word = "";
                             for (int j = 0; j < mg.words[i].Count; j++)
@@ -150,7 +150,7 @@ namespace GameSample
                                 string msg = "Correct!\nThe word was " + word.ToUpper() + ".";
                                 if (mg.numPlayers == 2) msg += "\n" + PlatformModule.GetGamerName(c) + " scores a point!";
 
-                                mg.points[i]++;
+                                mg.playerScores[i]++;
                                 SoundModule.Get.playSingleSound(MemoryGame.MemoryGame.matchSound, 1f);
 
                                 ShowMessage(msg);
@@ -165,7 +165,7 @@ namespace GameSample
                                 mg.wrong[i].AlphaModifier = 255;
                             }
                         }
-                        if (c.getBool(ControlKey.back, true))
+                        if (c.getBool((int)WordPuzzleGame.Actions.Shuffle, true))
                         {
                             // A flag per player. The word is skipped only when every playing
                             // player has given up (see below).
@@ -187,7 +187,7 @@ namespace GameSample
                             mg.scores[i].Text.Clear();
                             mg.scores[i].Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[i]));
                             mg.scores[i].Text.Append("\nScore: ");
-                            mg.scores[i].Text.Append(mg.points[i]);
+                            mg.scores[i].Text.Append(mg.playerScores[i]);
                             mg.scores[i].ProcessText();
                         }
                         else
@@ -195,7 +195,7 @@ namespace GameSample
                             mg.scores[1].Text.Clear();
                             mg.scores[1].Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[i]));
                             mg.scores[1].Text.Append("\nScore: ");
-                            mg.scores[1].Text.Append(mg.points[0]);
+                            mg.scores[1].Text.Append(mg.playerScores[0]);
                             mg.scores[1].ProcessText();
                         }
                     }
@@ -220,7 +220,7 @@ namespace GameSample
                     machine.FindStateByType<IntroductionState>().introductionText = text;
 
                     ((StateMachine)machine).mg.messageText.PositionModifier = Vector2.Zero;
-                    Switch(typeof(IntroductionState));
+                    Shift(typeof(IntroductionState));
                 }
             }
             #endregion
@@ -529,9 +529,9 @@ namespace GameSample
             }
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
         }
 
         public override void NewGame()

@@ -5,7 +5,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SynapseGaming.LightingSystem.Lights;
-using XnaControllerControlDemo;
 using GameSample.MemoryGame;
 using IndieEngine;
 using SynapseGaming.LightingSystem.Rendering;
@@ -207,9 +206,9 @@ namespace GameSample
         private GameObject[] markers = new GameObject[MaxPlayers];
         private int numPlayers;
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
         }
 
         public override void NewGame()
@@ -256,16 +255,16 @@ namespace GameSample
                 return new Vector3(x * 1.5f + z * 0.75f, z * 0.3f, y * 2f);
             }
 
-            public override void Update(GameTime gameTime)
+            public override void Update(TimeSpan timeSpan)
             {
-                base.Update(gameTime);
+                base.Update(timeSpan);
 
                 PosRotScaleComponent posRotScale = FindComponentByType<PosRotScaleComponent>();
                 if (removed)
                 {
                     // Time runs 4x, so the grow phase lasts 0.125 s and the shrink phase 0.25 s
                     // before removal.
-                    removingTime += gameTime.ElapsedSeconds() * 4f;
+                    removingTime += timeSpan.TotalSecondsF() * 4f;
                     if (removingTime < 0.5f)
                     {
                         posRotScale.Scale = new Vector3(1 + 0.4f * removingTime / 0.5f);
@@ -305,11 +304,11 @@ namespace GameSample
             {
                 public PlayingState(StateMachineComponent machine) : base(machine) { }
 
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
                     MahjongGame mahjong = (machine as MahjongGame.StateMachine).mahjong;
-                    mahjong.playingTime += gameTime.ElapsedSeconds();
-                    base.Update(gameTime);
+                    mahjong.playingTime += timeSpan.TotalSecondsF();
+                    base.Update(timeSpan);
 
                     for (int ii = 0; ii < mahjong.numPlayers; ii++)
                     {
@@ -317,8 +316,8 @@ namespace GameSample
 
                         // GetAxisChange gives a step, not a held value, so the cursor moves one
                         // cell for each stick flick.
-                        int offsetX = controller.GetAxisChange((int)XnaControllerControlDemo.Axes.LeftStickX);
-                        int offsetY = -controller.GetAxisChange((int)XnaControllerControlDemo.Axes.LeftStickY);
+                        int offsetX = controller.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveX);
+                        int offsetY = -controller.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveY);
                         Vector3 activeSelection = mahjong.activeSelections[ii];
                         Vector3 temp = mahjong.activeSelections[ii];
                         bool found;
@@ -384,7 +383,7 @@ namespace GameSample
                             mahjong.markers[ii].FindComponentByType<PosRotScaleComponent>().Position = new Vector3(100, 0, 0);
                         }
 
-                        if (controller.getBool((int)XnaControllerControlDemo.Buttons.A, true))
+                        if (controller.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true))
                         {
                             // The cursor Z is always the top tile, so first is a free tile. second
                             // is read at the picked layer, which the check above keeps in range.
@@ -397,7 +396,7 @@ namespace GameSample
                                     SoundModule.Get.playSingleSound(MemoryGame.MemoryGame.matchSound, 1f);
                                     first.removed = true;
                                     second.removed = true;
-                                    mahjong.points[ii]++;
+                                    mahjong.playerScores[ii]++;
                                     // Both removed tiles are stack tops, so removing the last
                                     // element of each list removes exactly first and second.
                                     mahjong.blocks[(int)activeSelection.X][activeSelection.IntY()].RemoveAt(mahjong.blocks[(int)activeSelection.X][activeSelection.IntY()].Count - 1);
@@ -418,7 +417,7 @@ namespace GameSample
                             mahjong.scores[ii].Text.Clear();
                             mahjong.scores[ii].Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[ii]));
                             mahjong.scores[ii].Text.Append("\nScore: ");
-                            mahjong.scores[ii].Text.Append(mahjong.points[ii]);
+                            mahjong.scores[ii].Text.Append(mahjong.playerScores[ii]);
                             mahjong.scores[ii].ProcessText();
                         }
                         else
@@ -444,7 +443,7 @@ namespace GameSample
                     }
 
                     // Non-final builds let the main controller force the end of a game.
-                    if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey(ActionBindings.END_GAME))
+                    if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Microsoft.Xna.Framework.Input.Keys.F5))
                     {
                         empty = true;
                     }
@@ -454,7 +453,7 @@ namespace GameSample
                         var timeStr = new StringBuilder();
                         CommonTools.AddTimeToString(timeStr, mahjong.playingTime);
                         machine.FindStateByType<GameFinishedState>().singlePlayerEndText = "You cleared the board in " + timeStr + "!";
-                        Switch(typeof(GameFinishedState));
+                        Shift(typeof(GameFinishedState));
                     }
                 }
 

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -21,7 +22,7 @@ namespace GameSample
         /// Per-player result that GameFinishedState compares to pick the winner; index 0 is the
         /// first player and index 1 the second.
         /// </summary>
-        protected int[] j = new int[NumPlayers];
+        protected int[] playerScores = new int[NumPlayers];
 
         protected Camera camera;
 
@@ -45,7 +46,7 @@ namespace GameSample
 
         /// <summary>
         /// Entered when a minigame ends. With a single player it shows singlePlayerEndText;
-        /// otherwise it names the player with the higher j value, or reports a draw when the values
+        /// otherwise it names the player with the higher playerScores value, or reports a draw when the values
         /// are equal.
         /// </summary>
         public class GameFinishedState : StateMachineComponent.State
@@ -82,19 +83,19 @@ namespace GameSample
 
                     // The three comparisons are mutually exclusive, so exactly one message is
                     // appended.
-                    if (miniGameBase.j[0] > miniGameBase.j[1])
+                    if (miniGameBase.playerScores[0] > miniGameBase.playerScores[1])
                     {
                         miniGameBase.messageText.Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[0]));
                         miniGameBase.messageText.Text.Append(" wins the game!");
                     }
 
-                    if (miniGameBase.j[0] < miniGameBase.j[1])
+                    if (miniGameBase.playerScores[0] < miniGameBase.playerScores[1])
                     {
                         miniGameBase.messageText.Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[1]));
                         miniGameBase.messageText.Text.Append(" wins the game!");
                     }
 
-                    if (miniGameBase.j[0] == miniGameBase.j[1])
+                    if (miniGameBase.playerScores[0] == miniGameBase.playerScores[1])
                     {
                         miniGameBase.messageText.Text.Append("The game ended in a draw!");
                     }
@@ -146,9 +147,9 @@ namespace GameSample
                 miniGameBase.messageComponent.PlayAnimationSet("hide");
             }
 
-            public override void Update(GameTime gameTime)
+            public override void Update(TimeSpan timeSpan)
             {
-                base.Update(gameTime);
+                base.Update(timeSpan);
 
                 foreach (Controller controller in TheGame.Get.Players)
                 {
@@ -156,7 +157,7 @@ namespace GameSample
                     {
                         // Only the type of nextState is passed, so Switch selects the state by
                         // type and not by this particular instance.
-                        Switch(nextState.GetType());
+                        Shift(nextState.GetType());
                     }
                 }
             }
@@ -232,13 +233,13 @@ namespace GameSample
             camera.FieldOfView = 45;
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
 
             if (gameFinished)
             {
-                gameFinishedTime += gameTime.ElapsedSeconds();
+                gameFinishedTime += timeSpan.TotalSecondsF();
 
                 // Input is ignored for the first two seconds after the game ends, so a button
                 // still held from play cannot skip the result.

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
-using IndieEngine.GraphicsModule;
-using IndieEngine.MathTools;
 using IndieEngine.Components;
 
 namespace GameSample

@@ -155,7 +155,7 @@ namespace GameSample
                 else
                     posRotScale.Scale = new Vector3(0.000002f,0.000002f, 0.000002f);
             }
-            UpdatableGameObject uiObject = this;
+            GameObject uiObject = this;
             aContinue = new UIComponent(uiObject);
 
             Vector2 showAdjustmentContinue = new Vector2(0, 190f);
@@ -179,7 +179,7 @@ namespace GameSample
             currentRound = -1;
             messageText.PositionModifier += new Vector2(0, 60f);
             messageText.Text.Clear();
-            messageText.Text.Append("Repeat the sequence using\n"+TheGame.PS3OrXButton+" " + TheGame.PS3TriangleOrYButton + " " + TheGame.PS3CrossOrAButton + " " + TheGame.PS3SquareOrBButton + " buttons. You score 1 point for each matching button.");
+            messageText.Text.Append("Repeat the sequence using\n"+Fonts.XboxX+" " + Fonts.XboxY + " " + Fonts.XboxA + " " + Fonts.XboxB + " buttons. You score 1 point for each matching button.");
             messageText.ProcessText();
             messageComponent.PlayAnimationSet("show2");
             Restart();
@@ -189,12 +189,12 @@ namespace GameSample
         {
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
             if (!introductionSkipped)
             {
-                if (InputModule.Get.MainController.getBool((int)MainController.Actions.Menu, true))
+                if (InputModule.Get.MainController.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true))
                 {
                     introductionSkipped = true;
                     messageComponent.PlayAnimationSet("hide");
@@ -208,9 +208,9 @@ namespace GameSample
                 {
                     Block b = blocks[i];
                     if (b.Selected)
-                        b.SelectionValue += 4f * gameTime.ElapsedSeconds();
+                        b.SelectionValue += 4f * timeSpan.TotalSecondsF();
                     else
-                        b.SelectionValue -= 4f * gameTime.ElapsedSeconds();
+                        b.SelectionValue -= 4f * timeSpan.TotalSecondsF();
                     b.SelectionValue = MathHelper.Clamp(b.SelectionValue, 0, 1);
 
                     float sv = b.SelectionValue;
@@ -225,7 +225,7 @@ namespace GameSample
 
                     if (b.Shown)
                     {
-                        b.ShowingTime += gameTime.ElapsedSeconds();
+                        b.ShowingTime += timeSpan.TotalSecondsF();
                         b.ShowingTime = MathHelper.Min(b.ShowingTime, 0.25f);
                         float maxSize = 0.200f + upDown * 0.03f;
                         float scale = maxSize * (float)Math.Sin((b.ShowingTime / 0.25f )* Math.PI * 0.5f);
@@ -240,7 +240,7 @@ namespace GameSample
                     // half a second.
                     if (b.Uncovered == true && pos.Rotation.Z < MathHelper.Pi)
                     {
-                        pos.Rotation = pos.Rotation.SetZ((pos.Rotation.Z + MathHelper.Pi * gameTime.ElapsedSeconds() * 2));
+                        pos.Rotation = pos.Rotation.SetZ((pos.Rotation.Z + MathHelper.Pi * timeSpan.TotalSecondsF() * 2));
                         if (pos.Rotation.Z > MathHelper.Pi)
                             pos.Rotation = pos.Rotation.SetZ(MathHelper.Pi);
                     }
@@ -249,7 +249,7 @@ namespace GameSample
                     // the block finishes a full spin instead of turning back.
                     if (b.Uncovered == false && pos.Rotation.Z > 0)
                     {
-                        pos.Rotation = pos.Rotation.SetZ((pos.Rotation.Z + MathHelper.Pi * gameTime.ElapsedSeconds() * 2));
+                        pos.Rotation = pos.Rotation.SetZ((pos.Rotation.Z + MathHelper.Pi * timeSpan.TotalSecondsF() * 2));
                         if (pos.Rotation.Z > MathHelper.TwoPi)
                             pos.Rotation = pos.Rotation.SetZ((0));
                     }
@@ -281,7 +281,7 @@ namespace GameSample
                 // itself to -1 and the next phase to 0.
                 if (blocksShowingTime >= 0)
                 {
-                    blocksShowingTime += gameTime.ElapsedSeconds();
+                    blocksShowingTime += timeSpan.TotalSecondsF();
                     for (int i = 0; i < FirstRoundBlocks + currentRound; i++)
                     {
                         Block block = blocks[i + 1 * (NumBlocksInRow)];
@@ -313,7 +313,7 @@ namespace GameSample
 
                 if (blocksHidingTime >= 0)
                 {
-                    blocksHidingTime += gameTime.ElapsedSeconds();
+                    blocksHidingTime += timeSpan.TotalSecondsF();
                     if (blocksHidingTime >= 0.5f)
                     {
                         blocksHidingTime = -1f;
@@ -364,7 +364,7 @@ namespace GameSample
 
                 if (checkingTime >= 0f)
                 {
-                    checkingTime += gameTime.ElapsedSeconds();
+                    checkingTime += timeSpan.TotalSecondsF();
                     if (checkingTime >= 1f)
                     {
                         // The checking phase keeps running for several frames after 1 s, so this
@@ -440,19 +440,19 @@ namespace GameSample
 
                 if (finishingTime >= 0f)
                 {
-                    finishingTime += gameTime.ElapsedSeconds();
+                    finishingTime += timeSpan.TotalSecondsF();
                     // Either player's menu press moves to the next round. After the last round,
                     // the same press ends the game instead.
                     if (currentRound < NumRounds - 1)
                     {
-                        if ((TheGame.Get.Players[0]).getBool((int)MainController.Actions.Menu, true) || (TheGame.Get.Players.Length > 1 && (TheGame.Get.Players[1]).getBool((int)MainController.Actions.Menu, true)))
+                        if ((TheGame.Get.Players[0]).getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) || (TheGame.Get.Players.Length > 1 && (TheGame.Get.Players[1]).getBool((int)UIMenuComponent.MenuGameActionID.Accept, true)))
                         {
                             Restart();
                         }
                     }
                     else
                     {
-                        if ((TheGame.Get.Players[0]).getBool((int)MainController.Actions.Menu, true) || (TheGame.Get.Players.Length > 1 && (TheGame.Get.Players[1]).getBool((int)MainController.Actions.Menu, true)))
+                        if ((TheGame.Get.Players[0]).getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) || (TheGame.Get.Players.Length > 1 && (TheGame.Get.Players[1]).getBool((int)UIMenuComponent.MenuGameActionID.Accept, true)))
                         {
                             aContinue.IsHidden = true;
                             finishingTime = -1f;

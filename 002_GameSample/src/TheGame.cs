@@ -139,18 +139,6 @@ namespace GameSample
 			new UIMenu(true);
 		}
 
-		public void initializeZombies()
-		{
-			new Zombies.ZombiesGame();
-			new UIMenu(true);
-		}
-
-		public void initializeBoxCover()
-		{
-			new BoxCoverGameObject();
-			new UIMenu(true);
-		}
-
 		public List<GameObject> GameObjects
 		{
 			get

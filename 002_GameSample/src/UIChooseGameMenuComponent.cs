@@ -1,5 +1,5 @@
 using System;
-using IndieEngine.Components.UI;
+using IndieEngine.Components.D2;
 using IndieEngine;
 using IndieEngine.Components;
 using Microsoft.Xna.Framework.Audio;
@@ -14,7 +14,7 @@ namespace GameSample
 	/// </summary>
 	public class UIChooseGameMenuComponent : UIChoiceMenuComponent
 	{
-		private UIImage gameImage;
+		private D2Image gameImage;
 		private static Texture2D mahjong, words, memory, anagrams, sequence, zombies;
 		public static void LoadContent()
 		{
@@ -40,7 +40,7 @@ namespace GameSample
 			AddOption( "Sequence", "sequence", ""  );
 			AddOption( "Zombies", "zombies", "" );
 			// The preview starts on mahjong because option 0 is highlighted first.
-			gameImage = new UIImage(Root, mahjong);
+			gameImage = new D2Image(Root, mahjong);
 			gameImage.Position = new Vector2( 240, 0 );
 		}
 		protected override void ProcessAction(string action)

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using IndieEngine;
-using IndieEngine.Components.UI;
+using IndieEngine.Components.D2;
 using IndieEngine.Components;
 
 namespace GameSample
@@ -19,30 +19,30 @@ namespace GameSample
         public UICreditsMenuComponent(GameObject owner)
             : base(owner)
         {
-            new UIImage(Root, CreditsBackground);
+            new D2Image(Root, CreditsBackground);
 
-            UIText text3 = new UIText(Root, "Game development:");
+            D2Text text3 = new D2Text(Root, "Game development:");
             text3.SetFont("small");
             text3.FontSize = 0.83f;
             text3.Position = new Vector2(0, -110);
 
-            UIText text4 = new UIText(Root, "Alex Example");
+            D2Text text4 = new D2Text(Root, "Alex Example");
             text4.FontSize = 0.7f;
             text4.Position = new Vector2(0, -70);
-            UIText text4b = new UIText(Root, "as");
+            D2Text text4b = new D2Text(Root, "as");
             text4b.SetFont("small");
             text4b.FontSize = 0.83f;
             text4b.Position = new Vector2(0, -37);
-            UIText text4a = new UIText(Root, "Northwind Interactive");
+            D2Text text4a = new D2Text(Root, "Northwind Interactive");
             text4a.FontSize = 0.7f;
             text4a.Position = new Vector2(0, 0);
 
-            UIText text5 = new UIText(Root, "Music:");
+            D2Text text5 = new D2Text(Root, "Music:");
             text5.SetFont("small");
             text5.FontSize = 0.83f;
             text5.Position = new Vector2(0, 60);
 
-            UIText text6 = new UIText(Root, "Chris Sample");
+            D2Text text6 = new D2Text(Root, "Chris Sample");
             text6.FontSize = 0.7f;
             text6.Position = new Vector2(0, 100);
         }

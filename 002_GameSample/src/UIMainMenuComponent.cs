@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using IndieEngine.Components.UI;
+using IndieEngine.Components.D2;
 using IndieEngine.Components;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -17,7 +17,7 @@ namespace GameSample
     {
         private bool wasUnlocked = false;
         bool isPauseMenu = false;
-        UIText facebook;
+        D2Text facebook;
 
         public static Texture2D optionBackground;
         public static SoundEffect selectionEffect;
@@ -59,26 +59,26 @@ namespace GameSample
             else
                 AddOption("Quit", "back_to_menu", "");
 
-            facebook = new UIText(Root, "Share your thoughts and comments\non facebook.com/ExampleGamePage");
+            facebook = new D2Text(Root, "Share your thoughts and comments\non facebook.com/ExampleGamePage");
             facebook.SetFont("small");
             facebook.FontSize = 0.83f;
             // Hidden until the full game is unlocked.
             facebook.AlphaModifier = 0;
-            facebook.TextHorizontalAlignment = UIText.HorizontalAlignmentType.Center;
-            facebook.TextVerticalAlignment = UIText.VerticalAlignmentType.Bottom;
+            facebook.TextHorizontalAlignment = D2Text.HorizontalAlignmentType.Center;
+            facebook.TextVerticalAlignment = D2Text.VerticalAlignmentType.Bottom;
 
             // add appearing animation
             for (int i = 0; i < options.Count; i++)
             {
-                UIAnimation animation = new UIAnimation();
-                animation.SetInterpolationType(UIAnimation.InterpolationType.SineInOut);
+                D2Animation animation = new D2Animation();
+                animation.SetInterpolationType(D2Animation.InterpolationType.SinusoidPI);
                 animation.Target = options[i];
                 animation.FirstKeyIsCurrentValue = false;
-                animation.AddKey(new UIKey(0.0f, new Vector2(-1000, 0)));
+                animation.AddKey(new D2Key(0.0f, new Vector2(-1000, 0)));
                 // Each option waits 0.15 s more than the previous one before sliding in, so option
                 // 2 starts at 0.3 s and arrives at 1.0 s.
-                animation.AddKey(new UIKey(0.0f + i * 0.15f, new Vector2(-1000, 0)));
-                animation.AddKey(new UIKey(0.7f + i * 0.15f, new Vector2(0, 0)));
+                animation.AddKey(new D2Key(0.0f + i * 0.15f, new Vector2(-1000, 0)));
+                animation.AddKey(new D2Key(0.7f + i * 0.15f, new Vector2(0, 0)));
                 AddAnimationToSet(animation, "appear");
 
             }

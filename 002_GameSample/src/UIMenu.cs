@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
-using IndieEngine.Components.Cameras;
 
 namespace GameSample
 {
@@ -130,7 +129,7 @@ namespace GameSample
                    // main menu. With no main controller it stays in the first added state,
                    // PressStartState, until a controller joins. The pause menu instead starts in
                    // InactiveState, which is added first only in that case.
-                   Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                   Shift(typeof(MenuStateMachineComponent.MainMenuState));
                 }
             }
 
@@ -154,18 +153,18 @@ namespace GameSample
                 {
                     if (action.Equals("resume"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.InactiveState));
+                        Shift(typeof(MenuStateMachineComponent.InactiveState));
                         // Locking the main controller after each switch keeps the button press
                         // that chose the item from being read again by the newly entered state.
                         InputModule.Get.MainController.Locked = true;
                     }
                     if (action.Equals("play"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.ChooseGameState));
+                        Shift(typeof(MenuStateMachineComponent.ChooseGameState));
                     }
                     if (action.Equals("sysatec"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.SysatecState));
+                        Shift(typeof(MenuStateMachineComponent.SysatecState));
                     }
                     if (action.Equals("buy"))
                     {
@@ -183,12 +182,12 @@ namespace GameSample
                     }
                     if (action.Equals("options"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.OptionsState));
+                        Shift(typeof(MenuStateMachineComponent.OptionsState));
                         InputModule.Get.MainController.Locked = true;
                     }
                     if (action.Equals("credits"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.CreditsState));
+                        Shift(typeof(MenuStateMachineComponent.CreditsState));
                         InputModule.Get.MainController.Locked = true;
                     }
                     base.ProcessAction(action);
@@ -252,9 +251,9 @@ namespace GameSample
                     playerSetupMenus[1].Left();
                   }
 
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
 
                     Controller joiningController = InputModule.Get.GetJoiningController();
                     if (joinedControllers.Count < NumPlayers && joiningController != null && !joinedControllers.Contains(joiningController))
@@ -373,7 +372,7 @@ namespace GameSample
                         if (playerIndex == 0)
                         {
                             joinedControllers.Clear();
-                            Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                            Shift(typeof(MenuStateMachineComponent.MainMenuState));
                             for (int i = 0; i < NumPlayers; i++)
                             {
                                 playerSetupMenus[i].Enabled = false;
@@ -407,7 +406,7 @@ namespace GameSample
                 {
                     if (action.Equals("menu_back"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                        Shift(typeof(MenuStateMachineComponent.MainMenuState));
                     }
                     base.ProcessAction(action);
                 }
@@ -438,7 +437,7 @@ namespace GameSample
                 {
                     if (action.Equals("menu_back"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                        Shift(typeof(MenuStateMachineComponent.MainMenuState));
                     }
                     base.ProcessAction(action);
                 }
@@ -449,14 +448,14 @@ namespace GameSample
                     credits.Enabled = false;
                     
                 }
-                 public override void Update(GameTime gameTime)
+                 public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
 
                     // Accept also leaves the credits, in addition to the menu_back action.
                     if (InputModule.Get.MainController.getBool(AcceptCommand, true))
                     {
-                        Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                        Shift(typeof(MenuStateMachineComponent.MainMenuState));
                     }
                 }
             }
@@ -487,9 +486,9 @@ namespace GameSample
                     ((MenuStateMachineComponent)machine).grayBG.IsHidden = true;
                 }
 
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
                     bool inputted = false;
                     // Players is only set once a game has been launched, so with no players the
                     // pause command is never read.
@@ -502,7 +501,7 @@ namespace GameSample
                     }
                     if (inputted)
                     {
-                        Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                        Shift(typeof(MenuStateMachineComponent.MainMenuState));
                     }
                 }
             }
@@ -538,27 +537,27 @@ namespace GameSample
                     pressStartComponent.IsHidden = true;
                 }
 
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
 
                     Controller joiningController = InputModule.Get.GetJoiningController();
                     if (joiningController != null)
                     {
                         // On Xbox only a controller whose type is not Xbox is taken here.
                         // Elsewhere any joining controller becomes the main one.
-                        if (!PlatformModule.IsXbox || joiningController.GetControllerType != Controller.ControllerType.Xbox)
+                        if (!PlatformModule.IsXbox || joiningController.GetControllerType != Controller.ControllerType.Keyboard)
                         {
                             InputModule.Get.MainController = joiningController;
-                            InputModule.Get.MainPlayerIndex = joiningController.GetControllerType;
+                            InputModule.Get.MainPlayerIndex = (PlayerIndex)joiningController.GetControllerType;
                             // For an Xbox-type controller the main player index is set to
                             // PlayerIndex.One rather than the controller type.
-                            if (joiningController.GetControllerType == Controller.ControllerType.Xbox)
+                            if (joiningController.GetControllerType == Controller.ControllerType.Keyboard)
                             {
                                 InputModule.Get.MainPlayerIndex = PlayerIndex.One;
                             }
 
-                            Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                            Shift(typeof(MenuStateMachineComponent.MainMenuState));
                         }
                     }
                     // The scale pulses between 1.0 and 1.4, with a period of 2π/3 (about 2.1 s) of
@@ -597,17 +596,17 @@ namespace GameSample
                         // Games launched from here never offer gender selection, so this flag must
                         // be set before the switch, because OnEnter copies it into the panels.
                         machine.FindStateByType<MenuStateMachineComponent.PlayersSetupState>().GenderSelection = false;
-                        Switch(typeof(MenuStateMachineComponent.PlayersSetupState));
+                        Shift(typeof(MenuStateMachineComponent.PlayersSetupState));
                         InputModule.Get.MainController.Locked = true;
                     }
                     if (action.Equals("zombies"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.PlayVideoState));
+                        Shift(typeof(MenuStateMachineComponent.PlayVideoState));
                         InputModule.Get.MainController.Locked = true;
                     }
                     if (action.Equals("menu_back"))
                     {
-                        Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                        Shift(typeof(MenuStateMachineComponent.MainMenuState));
                         InputModule.Get.MainController.Locked = true;
                     }
                     base.ProcessAction(action);
@@ -656,15 +655,15 @@ namespace GameSample
                         ((UIMenu)(machine.Owner)).bgImage.AlphaModifier = 0;
                     }
                 }
-                 public override void Update(GameTime gameTime)
+                 public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
                     // Either accept or back ends the video and returns to game choice. Stopping
                     // the video happens in OnLeave.
                     if (InputModule.Get.MainController.getBool(AcceptCommand, true)||
                         InputModule.Get.MainController.getBool(BackCommand, true))
                     {
-                        Switch(typeof(MenuStateMachineComponent.ChooseGameState));
+                        Shift(typeof(MenuStateMachineComponent.ChooseGameState));
                     }
                 }
 
@@ -694,13 +693,13 @@ namespace GameSample
                     base.OnLeave(nextState);
                     uiComponent.Enabled = false;
                 }
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
-                    base.Update(gameTime);
+                    base.Update(timeSpan);
                     if (InputModule.Get.MainController.getBool(AcceptCommand, true) ||
                         InputModule.Get.MainController.getBool(BackCommand, true))
                     {
-                        Switch(typeof(MenuStateMachineComponent.MainMenuState));
+                        Shift(typeof(MenuStateMachineComponent.MainMenuState));
                     }
                 }
             }

@@ -7,7 +7,7 @@
 using System;
 using IndieEngine;
 using IndieEngine.Components;
-using IndieEngine.Components.UI;
+using IndieEngine.Components.D2;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 #endregion
@@ -33,13 +33,13 @@ namespace GameSample
             optionsBackground = TheGame.Get.Content.Load<Texture2D>("menu/options_background");
         }
 
-        private UIText[] settingsTexts = new UIText[NumSettings];
-        private UIText[] settingsValues = new UIText[NumSettings];
+        private D2Text[] settingsTexts = new D2Text[NumSettings];
+        private D2Text[] settingsValues = new D2Text[NumSettings];
 
         public UIOptionsMenuComponent(GameObject owner)
             : base(owner)
         {
-            new UIImage(Root, UIOptionsMenuComponent.optionsBackground);
+            new D2Image(Root, UIOptionsMenuComponent.optionsBackground);
 
             SelectionSound = UIMainMenuComponent.selectionEffect;
 
@@ -59,28 +59,28 @@ namespace GameSample
                     tempText = "Vibrations:";
                 }
 
-                settingsTexts[i] = new UIText(Root, tempText);
+                settingsTexts[i] = new D2Text(Root, tempText);
                 settingsTexts[i].Size = new Vector2(500, 100);
-                settingsTexts[i].TextHorizontalAlignment = UIElement.HorizontalAlignmentType.Center;
+                settingsTexts[i].TextHorizontalAlignment = D2Element.HorizontalAlignmentType.Center;
                 // The rows are 70 units apart, and each value sits 150 units to the right of its
                 // label.
                 settingsTexts[i].Position = new Vector2(15, -30 + i * 70);
                 settingsTexts[i].FontSize = 0.7f;
 
-                settingsValues[i] = new UIText(Root, "");
+                settingsValues[i] = new D2Text(Root, "");
                 settingsValues[i].Size = settingsTexts[i].Size;
-                settingsValues[i].TextHorizontalAlignment = UIElement.HorizontalAlignmentType.Left;
+                settingsValues[i].TextHorizontalAlignment = D2Element.HorizontalAlignmentType.Left;
                 settingsValues[i].Position = settingsTexts[i].Position + new Vector2(150, 0);
                 settingsValues[i].FontSize = 0.7f;
 
                 // Only the value texts can be selected, so selectedItem matches the row index.
                 AddToTraversionList(settingsValues[i]);
 
-                settingsValues[i].SelectedAnimation = UIAnimationFactory.CreateBouncingSelectedAnimation();
-                UIAnimationFactory.AddColorChangeSelectedAnimation(settingsValues[i].SelectedAnimation);
+                settingsValues[i].SelectedAnimation = D2AnimationFactory.CreateBouncingSelectedAnimation();
+                D2AnimationFactory.AddColorChangeSelectedAnimation(settingsValues[i].SelectedAnimation);
 
-                settingsValues[i].DeselectedAnimation = UIAnimationFactory.CreateBouncingDeselectedAnimation();
-                UIAnimationFactory.AddColorChangeDeselectedAnimation(settingsValues[i].DeselectedAnimation);
+                settingsValues[i].DeselectedAnimation = D2AnimationFactory.CreateBouncingDeselectedAnimation();
+                D2AnimationFactory.AddColorChangeDeselectedAnimation(settingsValues[i].DeselectedAnimation);
                 
             }
         }
@@ -101,9 +101,9 @@ namespace GameSample
             settingsValues[1].ProcessText();
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
             // A change of -1 or +1 moves the volume by 10%. The limits on the range come from the
             // volume property, not from this code.
             int change = InputModule.Get.MainController.GetAxisChange(113730);
@@ -113,7 +113,7 @@ namespace GameSample
                 {
                     SoundModule.Get.UserSoundVolume += change * 0.1f;
                     // The selection sound plays at the new volume as immediate feedback.
-                    SoundModule.Get.playSingleSound(SelectionSound);
+                    SoundModule.Get.playSingleSound(SelectionSound, 1f);
                 }
                 if (selectedItem == 1)
                 {

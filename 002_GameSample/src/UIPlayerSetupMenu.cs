@@ -1,7 +1,7 @@
 using System;
 using IndieEngine;
 using IndieEngine.Components;
-using IndieEngine.Components.UI;
+using IndieEngine.Components.D2;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Audio;
@@ -17,8 +17,8 @@ namespace GameSample
 	public class UIPlayerSetupMenu : UIMenuComponent
 	{
 		private static Texture2D maleTexture, femaleTexture, tick;
-		private UIImage femaleImage, maleImage, buttonA, tickImage;
-		private UIText join, ready;
+		private D2Image femaleImage, maleImage, buttonA, tickImage;
+		private D2Text join, ready;
         private int index;
 		public bool GenderSelection
 		{
@@ -49,7 +49,7 @@ namespace GameSample
 		{
 			this.SelectionSound = UIMainMenuComponent.selectionEffect;
 			this.index = index;
-			UIGroup group = new UIGroup (Root);
+			D2Group group = new D2Group (Root);
 			group.Size = new Vector2 (300, 200);
 			if (index == 0) {
 				group.Position = new Vector2 (-410, -60);
@@ -57,37 +57,37 @@ namespace GameSample
 			if (index == 1) {
 				group.Position = new Vector2 (-170, -60);
 			}
-			this.traversionAxis = TraversionAxis.Y;
-			buttonA = new UIImage (group, UIMenu.buttonA);
-			join = new UIText (group, "Join");
+			this.traversionAxis = TraversionAxis.Vertical;
+			buttonA = new D2Image (group, UIMenu.buttonA);
+			join = new D2Text (group, "Join");
 			join.Position = new Vector2 (0, 70);
 
 
-            femaleImage = new UIImage(group, femaleTexture);
+            femaleImage = new D2Image(group, femaleTexture);
             femaleImage.Position = new Vector2(-100, 0);
             femaleImage.Scale = .5f;
             AddToTraversionList(femaleImage);
-            femaleImage.SelectedAnimation = UIAnimationFactory.CreateBouncingSelectedAnimation();
-            femaleImage.DeselectedAnimation = UIAnimationFactory.CreateBouncingDeselectedAnimation();
+            femaleImage.SelectedAnimation = D2AnimationFactory.CreateBouncingSelectedAnimation();
+            femaleImage.DeselectedAnimation = D2AnimationFactory.CreateBouncingDeselectedAnimation();
             // 113732 is the same key code the male image uses, so whichever image is selected when
             // it is pressed decides the action.
             femaleImage.AddOnKeyPressedAction(113732, "female");
             femaleImage.IsHidden = true;
 
-            maleImage = new UIImage(group, maleTexture);
+            maleImage = new D2Image(group, maleTexture);
             maleImage.Position = new Vector2(100, 0);
             maleImage.Scale = .5f;
             AddToTraversionList(maleImage);
-            maleImage.SelectedAnimation = UIAnimationFactory.CreateBouncingSelectedAnimation();
-            maleImage.DeselectedAnimation = UIAnimationFactory.CreateBouncingDeselectedAnimation();
+            maleImage.SelectedAnimation = D2AnimationFactory.CreateBouncingSelectedAnimation();
+            maleImage.DeselectedAnimation = D2AnimationFactory.CreateBouncingDeselectedAnimation();
             maleImage.AddOnKeyPressedAction(113732, "male");
             maleImage.IsHidden = true;
 
-            tickImage = new UIImage(group, tick);
+            tickImage = new D2Image(group, tick);
 			tickImage.IsHidden = true;
 			tickImage.Scale = .8f;
 
-			ready = new UIText (group, "Ready");
+			ready = new D2Text (group, "Ready");
 			ready.Position = new Vector2 (0, 70);
 			ready.IsHidden = true;
 
@@ -167,9 +167,9 @@ namespace GameSample
                 this.ProcessAction("female");
             }
         }
-        public override void Update (Microsoft.Xna.Framework.GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
             // Key 113733 undoes Ready. Without gender selection there is no choice to return to,
             // so it leaves the slot entirely via menu_back.
             if (Controller != null && Controller.getBool(113733, true) )

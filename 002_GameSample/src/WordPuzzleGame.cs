@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IndieEngine;
 using IndieEngine.Components;
-using TheGame;
 
 using System.IO;
 using Microsoft.Xna.Framework.Storage;
@@ -197,7 +196,7 @@ namespace GameSample
             this.controlsText.Position = new Vector2(0, 158);
             this.controlsText.FontSize = 0.5f;
             this.controlsText.TextHorizontalAlignment = IndieEngine.Components.UI.UIElement.HorizontalAlignmentType.Right;
-            this.controlsText.TextVerticalAlignment = IndieEngine.Components.UI.UIElement.VerticalAlignmentType.Middle;
+            this.controlsText.TextVerticalAlignment = IndieEngine.Components.UI.UIElement.VerticalAlignmentType.Center;
             if(TheGame.Get.Players.Length==1)
             {
                 scoresBackgrounds[0].IsHidden = true;
@@ -269,9 +268,9 @@ namespace GameSample
             hands[player].Add(letter);
         }
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
         }
 
         public override void NewGame()
@@ -326,11 +325,11 @@ namespace GameSample
                 {
                 }
 
-                public override void Update(GameTime gameTime)
+                public override void Update(TimeSpan timeSpan)
                 {
                     WordPuzzleGame mg = (machine as StateMachine).mg;
-                    mg.playingTime += gameTime.ElapsedSeconds();
-                    base.Update(gameTime);
+                    mg.playingTime += timeSpan.TotalSecondsF();
+                    base.Update(timeSpan);
                     // Only the active player's input is handled; the other player's arrow is moved
                     // off the board.
                     for (int I = 0; I < mg.numPlayers; I++)
@@ -481,7 +480,7 @@ namespace GameSample
                             mg.scores[I].Text.Clear();
                             mg.scores[I].Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[I]));
                             mg.scores[I].Text.Append("\nScore: ");
-                            mg.scores[I].Text.Append(mg.j[I]);
+                            mg.scores[I].Text.Append(mg.playerScores[I]);
                             mg.scores[I].ProcessText();
                         }
                         else
@@ -489,7 +488,7 @@ namespace GameSample
                             mg.scores[1].Text.Clear();
                             mg.scores[1].Text.Append(PlatformModule.GetGamerName(TheGame.Get.Players[I]));
                             mg.scores[1].Text.Append("\nScore: ");
-                            mg.scores[1].Text.Append(mg.j[0]);
+                            mg.scores[1].Text.Append(mg.playerScores[0]);
                             mg.scores[1].ProcessText();
                         }
                     }
@@ -512,8 +511,8 @@ namespace GameSample
                         if (endGame)
                         {
                             // The end text shows only player 0's score, even in a two-player game.
-                            machine.FindStateByType<GameFinishedState>().singlePlayerEndText = "Game finished! Your score: " + mg.j[0] + ".";
-                            this.Switch(typeof(GameFinishedState));
+                            machine.FindStateByType<GameFinishedState>().singlePlayerEndText = "Game finished! Your score: " + mg.playerScores[0] + ".";
+                            this.Shift(typeof(GameFinishedState));
                         }
                         UpdateHands();
                     }
@@ -525,7 +524,7 @@ namespace GameSample
                     (machine as StateMachine).mg.messageText.PositionModifier = Vector2.Zero;
                     // Any message is shown by switching to IntroductionState, which then returns
                     // to this state as its nextState.
-                    Switch(typeof(IntroductionState));
+                    Shift(typeof(IntroductionState));
                 }
 
                 void verify()
@@ -607,8 +606,8 @@ namespace GameSample
                         string message = "Word score: " + wordScore;
                         if (longWordBonus > 0)
                             message += "\nLong word bonus: " + longWordBonus;
-                        mg.j[mg.activePlayer] += wordScore + longWordBonus;
-                        message += "\nYour total score: " + mg.j[mg.activePlayer];
+                        mg.playerScores[mg.activePlayer] += wordScore + longWordBonus;
+                        message += "\nYour total score: " + mg.playerScores[mg.activePlayer];
 
                         SoundModule.Get.playSingleSound(MemoryGame.MemoryGame.matchSound, 1f);
 

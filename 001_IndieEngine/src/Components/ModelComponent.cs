@@ -4,6 +4,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SkinnedModel;
+using SynapseGaming.LightingSystem.Rendering;
+using SgMotion.Controllers;
 
 namespace IndieEngine.Components
 {
@@ -43,6 +45,12 @@ namespace IndieEngine.Components
 
         private Model newModel;
 
+        private SceneObject sceneObject;
+        /// <summary>
+        /// The model as the scene renders it, placed at the component's world matrix.
+        /// </summary>
+        public SceneObject SceneObject { get { return sceneObject; } }
+
         public bool DoNotCheckBoundaries = false;
 
         public static bool displayChanged = false;
@@ -72,6 +80,24 @@ namespace IndieEngine.Components
         }
 
         /// <summary>
+        /// A skinned model, animated by its controllers; entry 0 plays the whole skeleton.
+        /// </summary>
+        public ModelComponent(GameObject owner, SgMotion.SkinnedModel animatedModel)
+            : base(owner)
+        {
+            CreatePosRotScaleComponent();
+            this.animatedModel = animatedModel;
+            animationControllers.Add(new AnimationController(animatedModel.SkeletonBones));
+            AddModelToScene();
+        }
+
+        private SgMotion.SkinnedModel animatedModel;
+        public SgMotion.SkinnedModel AnimatedModel { get { return animatedModel; } }
+
+        private List<AnimationController> animationControllers = new List<AnimationController>();
+        public List<AnimationController> AnimationControllers { get { return animationControllers; } }
+
+        /// <summary>
         /// If the game object does not have the PosRotScale component,
         /// then automatically create it.
         /// </summary>
@@ -94,7 +120,11 @@ namespace IndieEngine.Components
         /// </summary>
         protected void AddModelToScene()
         {
+            if (sceneObject == null)
+                sceneObject = new SceneObject(model);
+            sceneObject.Model = model;
             CopyPosRotScaleToSceneObject();
+            GraphicsModule.Get.SceneInterface.ObjectManager.Submit(sceneObject);
         }
 
         public void CopyPosRotScaleToSceneObject()
@@ -106,6 +136,7 @@ namespace IndieEngine.Components
                 // in the parent's space.
                 matrix = matrix * parentTransform;
             }
+            sceneObject.World = matrix;
         }
 
         public override void PreUpdate()
@@ -144,6 +175,7 @@ namespace IndieEngine.Components
         public override void Clear()
         {
             base.Clear();
+            GraphicsModule.Get.SceneInterface.ObjectManager.Remove(sceneObject);
         }
 
         public static void DrawModel(Model model, DrawParameters customDrawParameters)
@@ -309,6 +341,8 @@ namespace IndieEngine.Components
         public override void Update(TimeSpan timeSpan)
         {
             float timeDiff = timeSpan.TotalSecondsF();
+            foreach (AnimationController controller in animationControllers)
+                controller.Update(timeSpan, Matrix.Identity);
             if (IsAnimated)
             {
                 if (doBlending)

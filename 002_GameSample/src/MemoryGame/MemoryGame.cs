@@ -117,14 +117,14 @@ namespace GameSample.MemoryGame
 			Restart();
 		}
 		
-		public override void  Update(GameTime gameTime)
+		public override void  Update(TimeSpan timeSpan)
 		{
-			base.Update(gameTime);
+			base.Update(timeSpan);
 			
 			// Until A is pressed, the board is frozen and only the introduction message is shown.
 			if (!introductionSkipped)
 			{
-				if (InputModule.Get.MainController.getBool((int)ControllerKey.A, true))
+				if (InputModule.Get.MainController.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true))
 				{
 					introductionSkipped = true;
 					messageComponent.PlayAnimationSet("hide");
@@ -143,22 +143,22 @@ namespace GameSample.MemoryGame
 					// only advances while input is open, and it wraps every 1.2 seconds.
 					if (i == selected || i == previouslySelected)
 					{
-						b.SelectionValue += 4 * gameTime.ElapsedSeconds();
+						b.SelectionValue += 4 * timeSpan.TotalSecondsF();
 						if (canUncover)
 						{
-							b.SelectionTime += gameTime.ElapsedSeconds();
+							b.SelectionTime += timeSpan.TotalSecondsF();
 							if (b.SelectionTime >= 1.2f)
 								b.SelectionTime = 0;
 						}
 					} else {
-						b.SelectionValue -= 4 * gameTime.ElapsedSeconds();
+						b.SelectionValue -= 4 * timeSpan.TotalSecondsF();
 						if (b.SelectionTime != 0)
 						{
 							if (b.SelectionTime < 0.6f)
 							{
-								b.SelectionTime -= gameTime.ElapsedSeconds() * 4;
+								b.SelectionTime -= timeSpan.TotalSecondsF() * 4;
 							} else {
-								b.SelectionTime -= gameTime.ElapsedSeconds() * 4;
+								b.SelectionTime -= timeSpan.TotalSecondsF() * 4;
 							}
 							if (b.SelectionTime < 0 || b.SelectionTime > 1.2f)
 								b.SelectionTime = 0;
@@ -177,7 +177,7 @@ namespace GameSample.MemoryGame
 					prs.Scale = new Vector3(0.2f + val * 0.06f);
 					if (b.Uncovered && prs.Rotation.Z < MathHelper.Pi)
 					{
-						prs.Rotation = prs.Rotation.SetZ(prs.Rotation.Z + MathHelper.Pi * gameTime.ElapsedSeconds() * 2);
+						prs.Rotation = prs.Rotation.SetZ(prs.Rotation.Z + MathHelper.Pi * timeSpan.TotalSecondsF() * 2);
 						if (prs.Rotation.Z > MathHelper.Pi)
 							prs.Rotation = prs.Rotation.SetZ(MathHelper.Pi);
 					}
@@ -186,7 +186,7 @@ namespace GameSample.MemoryGame
 						// A tile being covered keeps spinning forward past Pi up to 2*Pi, then
 						// snaps to 0. It never reverses, so the flip back continues in the same
 						// direction.
-						prs.Rotation = prs.Rotation.SetZ(prs.Rotation.Z + MathHelper.Pi * gameTime.ElapsedSeconds() * 2);
+						prs.Rotation = prs.Rotation.SetZ(prs.Rotation.Z + MathHelper.Pi * timeSpan.TotalSecondsF() * 2);
 						if (prs.Rotation.Z > MathHelper.Pi * 2)
 							prs.Rotation = prs.Rotation.SetZ(0);
 					}
@@ -197,7 +197,7 @@ namespace GameSample.MemoryGame
 				//move selection
 				if(canUncover)
 				{
-					int axisChange = c.GetAxisChange(ControllerKey.LeftStickHorizontal);
+					int axisChange = c.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveX);
 					selected += axisChange;
 					// Wraps horizontal movement within the same row. For example, moving right
 					// from 3 gives 4, and subtracting 4 returns to 0. The left check compares
@@ -212,7 +212,7 @@ namespace GameSample.MemoryGame
 					}
 					// The stick value is negated so that pushing up lowers the row index. Moving
 					// up or down past the edge wraps by 16 to the opposite row.
-					int axisChange2 = -c.GetAxisChange(ControllerKey.LeftStickVertical);
+					int axisChange2 = -c.GetAxisChange((int)UIMenuComponent.MenuGameActionID.MoveY);
 					selected += axisChange2 * horizontalBlocks;
 					if(axisChange2 > 0 && selected / horizontalBlocks == horizontalBlocks)
 					{
@@ -229,7 +229,7 @@ namespace GameSample.MemoryGame
 				{
 					// Already-uncovered tiles ignore the press, so the same tile cannot be picked
 					// twice as both halves of a pair.
-					if (c.getBool((int)ControllerKey.A, true) && blocks[selected].Uncovered == false)
+					if (c.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) && blocks[selected].Uncovered == false)
 					{
 						SoundModule.Get.playSingleSound(turnSound, 1);
 						// A value of -1 means no first tile has been chosen yet. The second pick
@@ -247,7 +247,7 @@ namespace GameSample.MemoryGame
 						matchSoundPlayed = false;
 					}
 				} else {
-					timeAfterUncovered += gameTime.ElapsedSeconds();
+					timeAfterUncovered += timeSpan.TotalSecondsF();
 					// The match sound plays once per reveal, on the first frame after the second
 					// tile turns over.
 					if (blocks[previouslySelected].Index == blocks[selected].Index && !matchSoundPlayed)
@@ -330,7 +330,7 @@ namespace GameSample.MemoryGame
 				}
 			}
 			
-			if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey(ControllerKey.F5))
+			if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Keys.F5))
 			{
 				// Setting 8 points for player 0 meets the end condition on the next frame.
 				playerScores[0] = horizontalBlocks * verticalBlocks / 2;

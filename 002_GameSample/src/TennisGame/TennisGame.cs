@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using SynapseGaming.LightingSystem.Core;
 using SynapseGaming.LightingSystem.Lights;
 using SynapseGaming.LightingSystem.Shadows;
+using DirectionalLight = SynapseGaming.LightingSystem.Lights.DirectionalLight;
 using IndieEngine;
 using IndieEngine.Components;
 using IndieEngine.Components.UI;
@@ -178,16 +179,16 @@ namespace GameSample.TennisGame
             Restart();
         }
 
-        public void UpdateServe(GameTime gameTime)
+        public void UpdateServe(TimeSpan timeSpan)
         {
             // serveTime only counts up after the serve has started, and the launch at 0.40 s,
             // swing at 1.1 s and hit at 1.3 s are all measured from that moment.
-            if (players[servingPlayer].Served) serveTime += gameTime.ElapsedSeconds();
+            if (players[servingPlayer].Served) serveTime += timeSpan.TotalSecondsF();
 
             if (ballLaunched)
             {
-                ballSpeed += new Vector3(0, -Gravity, 0) * gameTime.ElapsedSeconds();
-                ballPosition += ballSpeed * gameTime.ElapsedSeconds();
+                ballSpeed += new Vector3(0, -Gravity, 0) * timeSpan.TotalSecondsF();
+                ballPosition += ballSpeed * timeSpan.TotalSecondsF();
 
                 if (ballPosition.Y < 0)
                 {
@@ -256,11 +257,11 @@ namespace GameSample.TennisGame
         float ballReceivedTime = 0;
         float pointFinishedTime = 0;
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
 
-            UpdateServe(gameTime);
+            UpdateServe(timeSpan);
 
             if (!pointFinished)
             {
@@ -319,7 +320,7 @@ namespace GameSample.TennisGame
 
             if (ballReceived)
             {
-                ballReceivedTime += gameTime.ElapsedSeconds();
+                ballReceivedTime += timeSpan.TotalSecondsF();
 
                 if (ballReceivedTime > 0.13f)
                 {
@@ -345,7 +346,7 @@ namespace GameSample.TennisGame
 
             if (pointFinished)
             {
-                pointFinishedTime += gameTime.ElapsedSeconds();
+                pointFinishedTime += timeSpan.TotalSecondsF();
 
                 if (pointFinishedTime > 3.8f)
                 {

@@ -46,8 +46,8 @@ namespace GameSample.TennisGame
         public PosRotScaleComponent PSRC { get { return psrc; } }
 
         static Model racketModel;
-        static SkinnedModel girlModel;
-        static SkinnedModel maleModel;
+        static SgMotion.SkinnedModel girlModel;
+        static SgMotion.SkinnedModel maleModel;
 
 
         public int Score{get;set;}
@@ -66,8 +66,8 @@ namespace GameSample.TennisGame
 
         public static void LoadContent()
         {
-            girlModel = TheGame.Get.Content.Load<SkinnedModel>("Characters/girl");
-            maleModel = TheGame.Get.Content.Load<SkinnedModel>("Characters/guy/guy");
+            girlModel = TheGame.Get.Content.Load<SgMotion.SkinnedModel>("Characters/girl");
+            maleModel = TheGame.Get.Content.Load<SgMotion.SkinnedModel>("Characters/guy/guy");
 
             racketModel = TheGame.Get.Content.Load<Model>("Items/racket/racket");
 
@@ -167,9 +167,9 @@ namespace GameSample.TennisGame
         public Vector3 GetLeftHandPosBase() { return new Vector3(0.8100f, 1.5750f, -0.0300f); }
 
 
-        public override void Update(GameTime gameTime)
+        public override void Update(TimeSpan timeSpan)
         {
-            base.Update(gameTime);
+            base.Update(timeSpan);
 
             // Moves each delayed sample one slot back, then writes the newest sample at the end.
             for (int i = 1; i < ballPositionDelay.Length; i++)
@@ -197,7 +197,7 @@ namespace GameSample.TennisGame
 
             if (Controller != null)
             {
-                movement = Controller.getVector2(Action.MOVEMENT);
+                movement = Controller.getVector2((int)TheGame.Actions.Movement);
                 if (IsOnTheOtherSide)
                 {
                     movement.X = movement.X * -1;
@@ -259,8 +259,8 @@ namespace GameSample.TennisGame
 
             // Speed is 0.465 * 0.1 * 1.5 * 60, about 4.19 units per second at full input; Z uses
             // the inverted Y input.
-            psrc.Position += new Vector3(movement.X * 0.465f * 0.1f * 1.5f * 60 * gameTime.ElapsedSeconds(), 0, 0);
-            psrc.Position += new Vector3(0, 0, movement.Y * -0.465f * 0.1f * 1.5f * 60 * gameTime.ElapsedSeconds());
+            psrc.Position += new Vector3(movement.X * 0.465f * 0.1f * 1.5f * 60 * timeSpan.TotalSecondsF(), 0, 0);
+            psrc.Position += new Vector3(0, 0, movement.Y * -0.465f * 0.1f * 1.5f * 60 * timeSpan.TotalSecondsF());
         }
 
         public bool Served;

@@ -102,6 +102,16 @@ namespace IndieEngine.Components.D2
             ProcessText();
         }
 
+        /// <summary>
+        /// Centres the text inside its box as well as the box inside its parent.
+        /// </summary>
+        public override void AlignToCenter()
+        {
+            base.AlignToCenter();
+            textHorizontalAlignment = HorizontalAlignmentType.Center;
+            textVerticalAlignment = VerticalAlignmentType.Center;
+        }
+
         public override void PreUpdate()
         {
             base.PreUpdate();
