@@ -114,8 +114,9 @@ namespace IndieEngine.Components.D2
 
         public bool IsHidden { get { return isHidden; } set { isHidden = value; } }
 
-        private HorizontalAlignmentType horizontalAlignment;
-        private VerticalAlignmentType verticalAlignment;
+        // Centred in the parent unless told otherwise; positions are offsets from there.
+        private HorizontalAlignmentType horizontalAlignment = HorizontalAlignmentType.Center;
+        private VerticalAlignmentType verticalAlignment = VerticalAlignmentType.Center;
 
         private D2Group parent;
 

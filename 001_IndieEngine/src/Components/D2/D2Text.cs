@@ -20,8 +20,9 @@ namespace IndieEngine.Components.D2
         /// </summary>
         public float FontSize { get { return fontSize; } set { fontSize = value; ProcessText(); } }
 
-        HorizontalAlignmentType textHorizontalAlignment;
-        VerticalAlignmentType textVerticalAlignment;
+        // Text is centred in its box unless told otherwise.
+        HorizontalAlignmentType textHorizontalAlignment = HorizontalAlignmentType.Center;
+        VerticalAlignmentType textVerticalAlignment = VerticalAlignmentType.Center;
 
         HorizontalAlignmentType textHorizontalAlignmentDrawValue;
         VerticalAlignmentType textVerticalAlignmentDrawValue;
@@ -100,16 +101,6 @@ namespace IndieEngine.Components.D2
             if (pair.Value != null)
                 shadowFont = pair.Value;
             ProcessText();
-        }
-
-        /// <summary>
-        /// Centres the text inside its box as well as the box inside its parent.
-        /// </summary>
-        public override void AlignToCenter()
-        {
-            base.AlignToCenter();
-            textHorizontalAlignment = HorizontalAlignmentType.Center;
-            textVerticalAlignment = VerticalAlignmentType.Center;
         }
 
         public override void PreUpdate()
