@@ -26,14 +26,19 @@ def main(path, extra):
     _, w, h, mips = struct.unpack_from('<iIII', b, i); i += 16
     for _ in range(mips):
         size, = struct.unpack_from('<I', b, i); i += 4 + size
-    for _ in range(2):   # glyph and cropping rectangles
-        _, i = read7(b, i)
-        count, = struct.unpack_from('<I', b, i); i += 4 + 16 * count
+    _, i = read7(b, i)
+    glyphs = i + 4          # glyph rectangles in the texture
+    count, = struct.unpack_from('<I', b, i); i += 4 + 16 * count
+    _, i = read7(b, i)      # cropping rectangles
+    count, = struct.unpack_from('<I', b, i); i += 4 + 16 * count
     _, i = read7(b, i)
     count, = struct.unpack_from('<I', b, i); i += 4
-    for _ in range(count):  # characters, UTF-8
+    for k in range(count):  # characters, UTF-8
         first = b[i]
-        i += 1 if first < 0x80 else 2 if first < 0xE0 else 3 if first < 0xF0 else 4
+        size = 1 if first < 0x80 else 2 if first < 0xE0 else 3 if first < 0xF0 else 4
+        if 0x80 <= ord(bytes(b[i:i + size]).decode('utf-8')) <= 0x8D:
+            struct.pack_into('<ii', b, glyphs + 16 * k + 8, 0, 0)
+        i += size
     i += 8                  # line spacing, spacing
     _, i = read7(b, i)
     count, = struct.unpack_from('<I', b, i); i += 4

@@ -192,6 +192,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MusicPlaysFromTheChosenSetAtUserTimesGameVolume()
+        {
+            GameHost.Run(() =>
+            {
+                try
+                {
+                    MusicModule.Get.CurrentSet = 1;
+                    MusicModule.Get.playRandomFromCurrentSet();
+                    Assert.Contains(MusicModule.Get.CurrentSong.Name, new[] { "Peppy Pepe", "Feelin Good" });
+                    MusicModule.Get.CurrentSet = 0;
+                    MusicModule.Get.playRandomFromCurrentSet();
+                    Assert.Equal("Happy Alley", MusicModule.Get.CurrentSong.Name);
+
+                    MusicModule.Get.UserMusicVolume = 1.5f;
+                    Assert.Equal(1f, MusicModule.Get.UserMusicVolume);
+                    MusicModule.Get.UserMusicVolume = -1f;
+                    Assert.Equal(0f, MusicModule.Get.UserMusicVolume);
+                    MusicModule.Get.UserMusicVolume = 0.8f;
+                    MusicModule.Get.GameMusicVolume = 0.5f;
+                    MusicModule.Get.update(0.016f);
+                    Assert.Equal(0.4f, Microsoft.Xna.Framework.Media.MediaPlayer.Volume, 3);
+                }
+                finally
+                {
+                    MusicModule.Get.UserMusicVolume = 0.5f;
+                    MusicModule.Get.GameMusicVolume = 1f;
+                }
+            });
+        }
+
+        [Fact]
         public void StorageModuleSavesAndLoadsItsFile()
         {
             StorageData data = new StorageData();

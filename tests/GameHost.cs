@@ -27,6 +27,11 @@ namespace Tests
         public static void Run(Action action)
         {
             Start();
+            if (Thread.CurrentThread == thread)
+            {
+                action();
+                return;
+            }
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
@@ -80,6 +85,49 @@ namespace Tests
             Frames(1);
             Hold();
             Frames(1);
+        }
+
+        /// <summary>
+        /// Reads a private field, for what the game keeps to itself (menu states, selections).
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        public static GameSample.TheGame TheGame { get { return (GameSample.TheGame)Game; } }
+
+        /// <summary>
+        /// Leaves whatever runs and rebuilds the main menu, as "Back to main menu" does.
+        /// </summary>
+        public static void BackToMainMenu()
+        {
+            Hold();
+            Run(() => TheGame.Clear(TheGame.initializeMenu));
+            Frames(3);
+        }
+
+        /// <summary>
+        /// The menu's current state, by its class name.
+        /// </summary>
+        public static string MenuState()
+        {
+            return Run(() =>
+            {
+                GameSample.UIMenu menu = System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<GameSample.UIMenu>(TheGame.GameObjects));
+                return Field<IndieEngine.Components.StateMachineComponent>(menu, "stateMachine").CurrentState.GetType().Name;
+            });
+        }
+
+        public static T MenuComponent<T>() where T : IndieEngine.GameObjectComponent
+        {
+            return Run(() => System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<GameSample.UIMenu>(TheGame.GameObjects)).FindComponentByType<T>());
         }
 
         static void Start()

@@ -544,14 +544,14 @@ namespace GameSample
                     Controller joiningController = InputModule.Get.GetJoiningController();
                     if (joiningController != null)
                     {
-                        // On Xbox only a controller whose type is not Xbox is taken here.
-                        // Elsewhere any joining controller becomes the main one.
+                        // On Xbox the keyboard is not taken here. Elsewhere any joining
+                        // controller becomes the main one.
                         if (!PlatformModule.IsXbox || joiningController.GetControllerType != Controller.ControllerType.Keyboard)
                         {
                             InputModule.Get.MainController = joiningController;
                             InputModule.Get.MainPlayerIndex = (PlayerIndex)joiningController.GetControllerType;
-                            // For an Xbox-type controller the main player index is set to
-                            // PlayerIndex.One rather than the controller type.
+                            // The keyboard has no player index of its own, so the main player
+                            // index is set to PlayerIndex.One.
                             if (joiningController.GetControllerType == Controller.ControllerType.Keyboard)
                             {
                                 InputModule.Get.MainPlayerIndex = PlayerIndex.One;
