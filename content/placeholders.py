@@ -28,8 +28,10 @@ def xnb(name, readers, body):
 
 R = 'Microsoft.Xna.Framework.Content.'
 
-def texture(name):
-    xnb(name, [R + 'Texture2DReader'], struct.pack('<iIII', 0, 1, 1, 1) + struct.pack('<I', 4) + bytes(4))
+def texture(name, width=1, height=1):
+    """Transparent; one byte a pixel (SurfaceFormat.Alpha8). The menus lay out text by the size of
+    some pictures, so those get a size of their own."""
+    xnb(name, [R + 'Texture2DReader'], struct.pack('<iIIII', 12, width, height, 1, width * height) + bytes(width * height))
 
 def model(name):
     identity = struct.pack('<16f', *[1.0 if i % 5 == 0 else 0.0 for i in range(16)])
@@ -63,9 +65,13 @@ def skinned(name, bones, clips):
 
 def main():
     letters = [chr(c) for c in range(ord('a'), ord('z') + 1)]
-    for t in ['menu/buttons/xboxControllerButtonA', 'menu/buttons/xboxControllerButtonB', 'menu/menu_bg2',
-              'menu/menu_bg', 'menu/sysatec', 'menu/option_background', 'menu/options_background',
-              'menu/male_icon', 'menu/female_icon', 'menu/tick', 'menu/screen_mahjong', 'menu/screen_words',
+    texture('menu/options_background', 800, 400)
+    texture('menu/option_background', 400, 80)
+    for t in ['menu/buttons/xboxControllerButtonA', 'menu/buttons/xboxControllerButtonB', 'menu/tick']:
+        texture(t, 64, 64)
+    for t in ['menu/male_icon', 'menu/female_icon']:
+        texture(t, 128, 128)
+    for t in ['menu/menu_bg2', 'menu/menu_bg', 'menu/sysatec', 'menu/screen_mahjong', 'menu/screen_words',
               'menu/screen_memory', 'menu/screen_anagrams', 'menu/screen_sequence', 'menu/screen_zombies'] \
             + ['Words/' + c for c in letters] + ['Mahjong/t%d' % i for i in range(1, 33)]:
         texture(t)

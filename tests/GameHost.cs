@@ -88,6 +88,42 @@ namespace Tests
         }
 
         /// <summary>
+        /// Lets the given game time pass: frames of 50 ms (the engine's longest) at ten times speed.
+        /// </summary>
+        public static void Wait(float seconds)
+        {
+            Run(() => Game.SpeedModifier = 10);
+            try
+            {
+                Frames((int)Math.Ceiling(seconds / 0.05f) + 1, 6);
+            }
+            finally
+            {
+                Run(() => Game.SpeedModifier = 1);
+            }
+        }
+
+        public static T Property<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Starts a game from the main menu as a player does: Play, the game's option, Start.
+        /// </summary>
+        public static void StartFromMenu(int option)
+        {
+            BackToMainMenu();
+            Press(Keys.Space);
+            for (int i = 0; i < option; i++)
+                Press(Keys.Down);
+            Press(Keys.Space);
+            Frames(1);
+            Press(Keys.Space);
+            Frames(2);
+        }
+
+        /// <summary>
         /// Reads a private field, for what the game keeps to itself (menu states, selections).
         /// </summary>
         public static T Field<T>(object owner, string name)
