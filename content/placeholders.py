@@ -29,9 +29,8 @@ def xnb(name, readers, body):
 R = 'Microsoft.Xna.Framework.Content.'
 
 def texture(name, width=1, height=1):
-    """Transparent; one byte a pixel (SurfaceFormat.Alpha8). The menus lay out text by the size of
-    some pictures, so those get a size of their own."""
-    xnb(name, [R + 'Texture2DReader'], struct.pack('<iIIII', 12, width, height, 1, width * height) + bytes(width * height))
+    """Transparent. The menus lay out text by the size of some pictures, so those get a size."""
+    xnb(name, [R + 'Texture2DReader'], struct.pack('<iIIII', 0, width, height, 1, 4 * width * height) + bytes(4 * width * height))
 
 def model(name):
     identity = struct.pack('<16f', *[1.0 if i % 5 == 0 else 0.0 for i in range(16)])
@@ -66,7 +65,7 @@ def skinned(name, bones, clips):
 def main():
     letters = [chr(c) for c in range(ord('a'), ord('z') + 1)]
     texture('menu/options_background', 800, 400)
-    texture('menu/option_background', 400, 80)
+    texture('menu/option_background', 400, 60)
     for t in ['menu/buttons/xboxControllerButtonA', 'menu/buttons/xboxControllerButtonB', 'menu/tick']:
         texture(t, 64, 64)
     for t in ['menu/male_icon', 'menu/female_icon']:
