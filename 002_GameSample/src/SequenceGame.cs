@@ -97,15 +97,15 @@ namespace GameSample
             lightRig = TheGame.Get.Content.Load<LightRig>("Level/Memory_Light_Rig");
             Controller.DeclareGameAction((int)Actions.GuessA);
             // Each action is bound to two controls: the button index worked out from the enum
-            // value, and a second fixed control code.
+            // value, and a keyboard key (45 + Keys): A, M, X and Q.
             Controller.AddControlEntry((int)Actions.GuessA, (int)Actions.GuessA - 401);
-            Controller.AddControlEntry((int)Actions.GuessA, 104);
+            Controller.AddControlEntry((int)Actions.GuessA, 110);
             Controller.DeclareGameAction((int)Actions.GuessB);
             Controller.AddControlEntry((int)Actions.GuessB, (int)Actions.GuessB - 401);
             Controller.AddControlEntry((int)Actions.GuessB, 122);
             Controller.DeclareGameAction((int)Actions.GuessX);
             Controller.AddControlEntry((int)Actions.GuessX, (int)Actions.GuessX - 401);
-            Controller.AddControlEntry((int)Actions.GuessX, 107);
+            Controller.AddControlEntry((int)Actions.GuessX, 133);
             Controller.DeclareGameAction((int)Actions.GuessY);
             Controller.AddControlEntry((int)Actions.GuessY, (int)Actions.GuessY - 401);
             Controller.AddControlEntry((int)Actions.GuessY, 126);
