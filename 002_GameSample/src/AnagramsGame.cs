@@ -121,7 +121,7 @@ namespace GameSample
                         // Picking moves the selected hand block to the end of the word. The index
                         // may now point one past the end of the hand, but the wrap above corrects
                         // it next frame before it is used again.
-                        if (c.getBool((int)TheGame.Actions.MainAction, true) && mg.hands[i].Count > 0)
+                        if (c.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) && mg.hands[i].Count > 0)
                         {
                             Block b = mg.hands[i][mg.activeLetters[i]];
                             mg.hands[i].Remove(b);
@@ -138,7 +138,7 @@ namespace GameSample
 
                         // A word can only be confirmed once every letter has been used, so its
                         // length always matches theWord.
-                        if (c.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) && mg.hands[i].Count == 0)
+                        if (c.getBool((int)WordPuzzleGame.Actions.Place, true) && mg.hands[i].Count == 0)
                         {
                             string word = "";
                             for (int j = 0; j < mg.words[i].Count; j++)

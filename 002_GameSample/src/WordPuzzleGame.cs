@@ -162,7 +162,7 @@ namespace GameSample
             Controller.AddControlEntry((int)Actions.Place, 91);
             Controller.DeclareGameAction((int)Actions.Shuffle);
             Controller.AddControlEntry((int)Actions.Shuffle, 2);
-            Controller.AddControlEntry((int)Actions.Shuffle, 92);
+            Controller.AddControlEntry((int)Actions.Shuffle, 81);
         }
 
         public WordPuzzleGame()
