@@ -106,12 +106,97 @@ namespace Tests
             // Remove takes the letters back, last first.
             for (int i = 0; i < 5; i++)
                 GameHost.Press(Keys.Insert);
-            Assert.Equal(5, GameHost.Field<IList[]>(game, "hands")[0].Count);
+            Assert.Equal(8, GameHost.Field<IList[]>(game, "hands")[0].Count);
             Spell(game, "notes");
             GameHost.Press(Keys.Delete);
             GameHost.Frames(1);
             Assert.Equal(1, GameHost.Field<int[]>(game, "playerScores")[0]);
             Assert.Equal("Correct!\nThe word was NOTES.", Message(game));
+            GameHost.BackToMainMenu();
+        }
+    
+        /// <summary>
+        /// Starts Crossing Words, past its introduction, with a hand that begins with the letters.
+        /// </summary>
+        static WordPuzzleGame NewCrossingWords(string letters, bool emptyBag)
+        {
+            GameHost.Run(() => GameHost.TheGame.Clear(GameHost.TheGame.initializeWordPuzzle));
+            GameHost.Frames(2);
+            WordPuzzleGame game = Game<WordPuzzleGame>();
+            GameHost.Press(Keys.A);
+            GameHost.Run(() =>
+            {
+                IList hand = GameHost.Field<IList[]>(game, "hands")[0];
+                IList bag = GameHost.Field<IList>(game, "bag");
+                for (int i = letters.Length - 1; i >= 0; i--)
+                {
+                    object block = bag.Cast<object>().First(b => GameHost.Field<char>(b, "letter") == letters[i]);
+                    bag.Remove(block);
+                    hand.Insert(0, block);
+                }
+                if (emptyBag)
+                    bag.Clear();
+            });
+            return game;
+        }
+
+        /// <summary>
+        /// Lays the first letters of the hand from the cell on, one cell apart along the row (or
+        /// the given step), moving the cursor with the arrow keys, then places the word.
+        /// </summary>
+        static string Lay(WordPuzzleGame game, int count, int x, int y, int stepX = 1, int stepY = 0)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Microsoft.Xna.Framework.Vector2 target = new Microsoft.Xna.Framework.Vector2(x + i * stepX, y + i * stepY);
+                for (int step = 0; step < 30 && GameHost.Field<Microsoft.Xna.Framework.Vector2[]>(game, "activeSelections")[0] != target; step++)
+                {
+                    Microsoft.Xna.Framework.Vector2 cursor = GameHost.Field<Microsoft.Xna.Framework.Vector2[]>(game, "activeSelections")[0];
+                    GameHost.Press(cursor.X != target.X ? (cursor.X < target.X ? Keys.Right : Keys.Left) : (cursor.Y < target.Y ? Keys.Down : Keys.Up));
+                }
+                // A lays the selected letter; A is also a browse key, so D brings the selection back
+                // to the first letter.
+                GameHost.Press(Keys.A);
+                GameHost.Press(Keys.D);
+            }
+            GameHost.Press(Keys.Delete);
+            GameHost.Frames(1);
+            return Message(game);
+        }
+
+        [Fact]
+        public void CrossingWordsIsPlayedUntilBagAndHandsAreEmpty()
+        {
+            GameHost.StartFromMenu(1);
+            WordPuzzleGame game = Game<WordPuzzleGame>();
+            Assert.StartsWith("Create a crossword", Message(game));
+            GameHost.Press(Keys.A);
+            game = NewCrossingWords("cat", true);
+
+            Assert.Equal("Word score: 3\nYour total score: 3", Lay(game, 3, 6, 7));
+            GameHost.Press(Keys.A);
+            Assert.Equal(8, GameHost.Field<IList[]>(game, "hands")[0].Count);
+            // With the bag empty, Shuffle gives the hand up.
+            GameHost.Press(Keys.Home);
+            GameHost.Frames(1);
+            Assert.Equal("Game finished! Your score: 3.", Message(game));
+            GameHost.Wait(2.1f);
+            Assert.True(GameHost.Field<bool>(game, "gameFinishedComponentShown"));
+            GameHost.BackToMainMenu();
+        }
+
+        [Fact]
+        public void CrossingWordsChecksLineCentreGapsAndWordsAndScoresLongWords()
+        {
+            GameHost.StartFromMenu(1);
+            Assert.Equal("All placed letters have to form a diagonal or vertical line.", Lay(NewCrossingWords("ca", false), 2, 7, 7, 1, 1));
+            Assert.Equal("The first word has to be placed on the center tile.", Lay(NewCrossingWords("cat", false), 3, 0, 0));
+            Assert.Equal("Letters have to form a continuous line.", Lay(NewCrossingWords("ca", false), 2, 7, 7, 2));
+            Assert.Equal("Word TCA not found in dictionary.", Lay(NewCrossingWords("tca", false), 3, 6, 7));
+
+            WordPuzzleGame game = NewCrossingWords("cats", false);
+            Assert.Equal("Word score: 4\nLong word bonus: 1\nYour total score: 5", Lay(game, 4, 7, 4, 0, 1));
+            Assert.Equal(5, GameHost.Field<int[]>(game, "playerScores")[0]);
             GameHost.BackToMainMenu();
         }
     }
