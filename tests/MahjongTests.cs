@@ -95,7 +95,8 @@ namespace Tests
         static void StartSolvableDeal()
         {
             GameHost.StartFromMenu(0);
-            for (int seed = 0; !Solvable(Board(Mahjong())); seed++)
+            // Deals from seeded random numbers until the board can be cleared pair by pair.
+            for (int seed = 0; seed == 0 || !Solvable(Board(Mahjong())); seed++)
             {
                 GameHost.Run(() =>
                 {

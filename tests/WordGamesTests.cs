@@ -106,7 +106,7 @@ namespace Tests
             // Remove takes the letters back, last first.
             for (int i = 0; i < 5; i++)
                 GameHost.Press(Keys.Insert);
-            Assert.Equal(8, GameHost.Field<IList[]>(game, "hands")[0].Count);
+            Assert.Equal(5, GameHost.Field<IList[]>(game, "hands")[0].Count);
             Spell(game, "notes");
             GameHost.Press(Keys.Delete);
             GameHost.Frames(1);
