@@ -52,6 +52,8 @@ namespace GameSample
 			MahjongGame.LoadContent();
 			WordPuzzleGame.LoadContent();
 			AnagramsGame.LoadContent();
+			TennisGame.TennisGame.LoadContent();
+			TennisGame.TennisPlayer.LoadContent();
 
 			// Loaded after the individual games, with the menu pictures last.
 			UIChooseGameMenuComponent.LoadContent();
