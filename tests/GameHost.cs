@@ -124,6 +124,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// The running mini game of the given type.
+        /// </summary>
+        public static T MiniGame<T>()
+        {
+            return Run(() => System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<T>(TheGame.GameObjects)));
+        }
+
+        /// <summary>
+        /// The text of a mini game's message panel.
+        /// </summary>
+        public static string Message(GameSample.MiniGameBase miniGame)
+        {
+            IndieEngine.Components.UI.UIText text = Field<IndieEngine.Components.UI.UIText>(miniGame, "messageText");
+            return Run(() => text.Text.ToString());
+        }
+
+        /// <summary>
         /// Reads a private field, for what the game keeps to itself (menu states, selections).
         /// </summary>
         public static T Field<T>(object owner, string name)

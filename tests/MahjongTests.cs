@@ -15,11 +15,6 @@ namespace Tests
     {
         const int Cols = 8, Rows = 4;
 
-        static MahjongGame Mahjong()
-        {
-            return GameHost.Run(() => GameHost.TheGame.GameObjects.OfType<MahjongGame>().Single());
-        }
-
         /// <summary>
         /// The face of each tile of each stack, bottom to top.
         /// </summary>
@@ -96,7 +91,7 @@ namespace Tests
         {
             GameHost.StartFromMenu(0);
             // Deals from seeded random numbers until the board can be cleared pair by pair.
-            for (int seed = 0; seed == 0 || !Solvable(Board(Mahjong())); seed++)
+            for (int seed = 0; seed == 0 || !Solvable(Board(GameHost.MiniGame<MahjongGame>())); seed++)
             {
                 GameHost.Run(() =>
                 {
@@ -114,7 +109,7 @@ namespace Tests
         public void MahjongIsPlayedUntilTheBoardIsEmpty()
         {
             StartSolvableDeal();
-            MahjongGame game = Mahjong();
+            MahjongGame game = GameHost.MiniGame<MahjongGame>();
             for (int pair = 0; pair < 32; pair++)
             {
                 var (a, b) = Pairs(Board(game)).First();
@@ -136,7 +131,7 @@ namespace Tests
         public void LowerStacksCannotBePickedAndOnlyMatchingPairsAreRemoved()
         {
             StartSolvableDeal();
-            MahjongGame game = Mahjong();
+            MahjongGame game = GameHost.MiniGame<MahjongGame>();
             List<int>[,] board = Board(game);
 
             // Moving right along a row skips a stack lower than its left neighbour.

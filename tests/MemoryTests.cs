@@ -12,10 +12,6 @@ namespace Tests
 {
     public class MemoryTests
     {
-        static MemoryGame Memory()
-        {
-            return GameHost.Run(() => GameHost.TheGame.GameObjects.OfType<MemoryGame>().Single());
-        }
 
         static int[] Faces(MemoryGame memory)
         {
@@ -37,18 +33,12 @@ namespace Tests
             GameHost.Press(Keys.Space);
         }
 
-        static string Message(MemoryGame memory)
-        {
-            UIText text = GameHost.Field<UIText>(memory, "messageText");
-            return GameHost.Run(() => text.Text.ToString());
-        }
-
         [Fact]
         public void MemoryIsPlayedToItsEndAndOffersPlayAgain()
         {
             GameHost.StartFromMenu(2);
-            MemoryGame memory = Memory();
-            Assert.StartsWith("Find two matching tiles", Message(memory));
+            MemoryGame memory = GameHost.MiniGame<MemoryGame>();
+            Assert.StartsWith("Find two matching tiles", GameHost.Message(memory));
             GameHost.Press(Keys.Space);
 
             int[] faces = Faces(memory);
@@ -71,13 +61,13 @@ namespace Tests
             }
             Assert.Equal(8, GameHost.Field<int[]>(memory, "playerScores")[0]);
             GameHost.Frames(1);
-            Assert.Equal("You finished the game in 9 steps!", Message(memory));
+            Assert.Equal("You finished the game in 9 steps!", GameHost.Message(memory));
 
             GameHost.Wait(2.1f);
             Assert.True(GameHost.Field<bool>(memory, "gameFinishedComponentShown"));
             GameHost.Press(Keys.Space);
             GameHost.Frames(2);
-            Assert.NotSame(memory, Memory());
+            Assert.NotSame(memory, GameHost.MiniGame<MemoryGame>());
         }
 
         [Fact]
@@ -92,7 +82,7 @@ namespace Tests
                 GameHost.TheGame.Clear(GameHost.TheGame.initializeMemory);
             });
             GameHost.Frames(2);
-            MemoryGame memory = Memory();
+            MemoryGame memory = GameHost.MiniGame<MemoryGame>();
             GameHost.Press(Keys.Space);
             int[] faces = Faces(memory);
 
@@ -111,7 +101,7 @@ namespace Tests
             }
             Assert.Equal(new[] { 0, 8 }, GameHost.Field<int[]>(memory, "playerScores"));
             GameHost.Frames(1);
-            Assert.EndsWith("wins the game!", Message(memory));
+            Assert.EndsWith("wins the game!", GameHost.Message(memory));
             GameHost.BackToMainMenu();
         }
     }

@@ -12,17 +12,6 @@ namespace Tests
         // The keyboard keys of the guesses A, B, X and Y.
         static readonly Keys[] GuessKeys = { Keys.A, Keys.M, Keys.X, Keys.Q };
 
-        static SequenceGame Sequence()
-        {
-            return GameHost.Run(() => GameHost.TheGame.GameObjects.OfType<SequenceGame>().Single());
-        }
-
-        static string Message(SequenceGame game)
-        {
-            UIText text = GameHost.Field<UIText>(game, "messageText");
-            return GameHost.Run(() => text.Text.ToString());
-        }
-
         /// <summary>
         /// Waits while the row is shown and hidden, enters the guesses (the sequence with the
         /// given number of positions wrong) and waits for the score and the Continue prompt.
@@ -41,19 +30,19 @@ namespace Tests
         public void SequenceIsPlayedThroughItsFiveRounds()
         {
             GameHost.StartFromMenu(4);
-            SequenceGame game = Sequence();
-            Assert.StartsWith("Repeat the sequence", Message(game));
+            SequenceGame game = GameHost.MiniGame<SequenceGame>();
+            Assert.StartsWith("Repeat the sequence", GameHost.Message(game));
             GameHost.Press(Keys.Space);
 
             for (int round = 0; round < 5; round++)
             {
                 PlayRound(game, round, round == 0 ? 1 : 0);
                 if (round == 0)
-                    Assert.Contains("scores 3 points!", Message(game));
+                    Assert.Contains("scores 3 points!", GameHost.Message(game));
                 GameHost.Press(Keys.Space);
             }
             GameHost.Frames(1);
-            Assert.Equal("You scored 29 points out of 30!", Message(game));
+            Assert.Equal("You scored 29 points out of 30!", GameHost.Message(game));
             GameHost.Wait(2.1f);
             Assert.True(GameHost.Field<bool>(game, "gameFinishedComponentShown"));
             GameHost.Press(Keys.Escape);
@@ -73,12 +62,12 @@ namespace Tests
                 GameHost.TheGame.Clear(GameHost.TheGame.initializeSequence);
             });
             GameHost.Frames(2);
-            SequenceGame game = Sequence();
+            SequenceGame game = GameHost.MiniGame<SequenceGame>();
             GameHost.Press(Keys.Space);
 
             PlayRound(game, 0, 4);
             Assert.Equal(new[] { 0, 0 }, GameHost.Field<int[]>(game, "scoreValues"));
-            Assert.Equal("Keyboard Player scores 0 points!\nKeyboard Player scores 0 points!\n", Message(game));
+            Assert.Equal("Keyboard Player scores 0 points!\nKeyboard Player scores 0 points!\n", GameHost.Message(game));
             GameHost.Press(Keys.Space);
             PlayRound(game, 1, 2);
             Assert.Equal(new[] { 3, 3 }, GameHost.Field<int[]>(game, "scoreValues"));

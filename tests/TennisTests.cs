@@ -8,21 +8,11 @@ namespace Tests
 {
     public class TennisTests
     {
-        static GameSample.TennisGame.TennisGame Tennis()
-        {
-            return GameHost.Run(() => GameHost.TheGame.GameObjects.OfType<GameSample.TennisGame.TennisGame>().Single());
-        }
 
         static int[] Scores(object tennis)
         {
             object[] players = GameHost.Field<object[]>(tennis, "players");
             return players.Select(p => GameHost.Property<int>(p, "Score")).ToArray();
-        }
-
-        static string Message(object tennis)
-        {
-            UIText text = GameHost.Field<UIText>(tennis, "messageText");
-            return GameHost.Run(() => text.Text.ToString());
         }
 
         /// <summary>
@@ -48,7 +38,7 @@ namespace Tests
             Assert.Equal("PlayersSetupState", GameHost.MenuState());
             GameHost.Press(Keys.Space);
             GameHost.Frames(2);
-            return Tennis();
+            return GameHost.MiniGame<GameSample.TennisGame.TennisGame>();
         }
 
         [Fact]
@@ -65,7 +55,7 @@ namespace Tests
 
             PlayPoint(tennis);
             Assert.Equal(1, Scores(tennis).Sum());
-            Assert.EndsWith(" scores a point!", Message(tennis));
+            Assert.EndsWith(" scores a point!", GameHost.Message(tennis));
             GameHost.Wait(4);
             Assert.False(GameHost.Field<bool>(tennis, "pointFinished"));
             GameHost.BackToMainMenu();
@@ -90,7 +80,7 @@ namespace Tests
             PlayPoint(tennis);
             Assert.Equal(9, Scores(tennis).Sum());
             GameHost.Wait(4);
-            Assert.EndsWith(" wins the match!", Message(tennis));
+            Assert.EndsWith(" wins the match!", GameHost.Message(tennis));
             GameHost.Wait(2.1f);
             Assert.True(GameHost.Field<bool>(tennis, "gameFinishedComponentShown"));
             GameHost.BackToMainMenu();

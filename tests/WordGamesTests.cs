@@ -12,16 +12,6 @@ namespace Tests
 {
     public class WordGamesTests
     {
-        static T Game<T>()
-        {
-            return GameHost.Run(() => GameHost.TheGame.GameObjects.OfType<T>().Single());
-        }
-
-        static string Message(object game)
-        {
-            UIText text = GameHost.Field<UIText>(game, "messageText");
-            return GameHost.Run(() => text.Text.ToString());
-        }
 
         static string Letters(IList blocks)
         {
@@ -47,8 +37,8 @@ namespace Tests
         public void AnagramsDealsTenWordsAndScoresTheOnesFound()
         {
             GameHost.StartFromMenu(3);
-            AnagramsGame game = Game<AnagramsGame>();
-            Assert.StartsWith("Rearrange the letters", Message(game));
+            AnagramsGame game = GameHost.MiniGame<AnagramsGame>();
+            Assert.StartsWith("Rearrange the letters", GameHost.Message(game));
             GameHost.Press(Keys.A);
             for (int turn = 0; turn < 10; turn++)
             {
@@ -58,19 +48,19 @@ namespace Tests
                 {
                     GameHost.Press(Keys.Home);
                     GameHost.Frames(1);
-                    Assert.Equal("The word was " + word.ToUpper() + ".", Message(game));
+                    Assert.Equal("The word was " + word.ToUpper() + ".", GameHost.Message(game));
                 }
                 else
                 {
                     Spell(game, word);
                     GameHost.Press(Keys.Delete);
                     GameHost.Frames(1);
-                    Assert.Equal("Correct!\nThe word was " + word.ToUpper() + ".", Message(game));
+                    Assert.Equal("Correct!\nThe word was " + word.ToUpper() + ".", GameHost.Message(game));
                 }
                 GameHost.Press(Keys.A);
             }
             GameHost.Frames(1);
-            Assert.Equal("Game finished!\nYour score: 9/10.", Message(game));
+            Assert.Equal("Game finished!\nYour score: 9/10.", GameHost.Message(game));
             GameHost.Wait(2.1f);
             Assert.True(GameHost.Field<bool>(game, "gameFinishedComponentShown"));
             GameHost.BackToMainMenu();
@@ -80,7 +70,7 @@ namespace Tests
         public void AnagramsTakesAnyArrangementInTheDictionaryAndRefusesOthers()
         {
             GameHost.StartFromMenu(3);
-            AnagramsGame game = Game<AnagramsGame>();
+            AnagramsGame game = GameHost.MiniGame<AnagramsGame>();
             GameHost.Press(Keys.A);
             string word = GameHost.Field<string>(game, "theWord");
             // "stone" is dealt here, so that another arrangement of it is a word too.
@@ -92,7 +82,7 @@ namespace Tests
                     GameHost.TheGame.Clear(GameHost.TheGame.initializeAnagrams);
                 });
                 GameHost.Frames(2);
-                game = Game<AnagramsGame>();
+                game = GameHost.MiniGame<AnagramsGame>();
                 word = GameHost.Field<string>(game, "theWord");
             }
             GameHost.Press(Keys.A);
@@ -111,7 +101,7 @@ namespace Tests
             GameHost.Press(Keys.Delete);
             GameHost.Frames(1);
             Assert.Equal(1, GameHost.Field<int[]>(game, "playerScores")[0]);
-            Assert.Equal("Correct!\nThe word was NOTES.", Message(game));
+            Assert.Equal("Correct!\nThe word was NOTES.", GameHost.Message(game));
             GameHost.BackToMainMenu();
         }
     
@@ -122,7 +112,7 @@ namespace Tests
         {
             GameHost.Run(() => GameHost.TheGame.Clear(GameHost.TheGame.initializeWordPuzzle));
             GameHost.Frames(2);
-            WordPuzzleGame game = Game<WordPuzzleGame>();
+            WordPuzzleGame game = GameHost.MiniGame<WordPuzzleGame>();
             GameHost.Press(Keys.A);
             GameHost.Run(() =>
             {
@@ -161,15 +151,15 @@ namespace Tests
             }
             GameHost.Press(Keys.Delete);
             GameHost.Frames(1);
-            return Message(game);
+            return GameHost.Message(game);
         }
 
         [Fact]
         public void CrossingWordsIsPlayedUntilBagAndHandsAreEmpty()
         {
             GameHost.StartFromMenu(1);
-            WordPuzzleGame game = Game<WordPuzzleGame>();
-            Assert.StartsWith("Create a crossword", Message(game));
+            WordPuzzleGame game = GameHost.MiniGame<WordPuzzleGame>();
+            Assert.StartsWith("Create a crossword", GameHost.Message(game));
             GameHost.Press(Keys.A);
             game = NewCrossingWords("cat", true);
 
@@ -179,7 +169,7 @@ namespace Tests
             // With the bag empty, Shuffle gives the hand up.
             GameHost.Press(Keys.Home);
             GameHost.Frames(1);
-            Assert.Equal("Game finished! Your score: 3.", Message(game));
+            Assert.Equal("Game finished! Your score: 3.", GameHost.Message(game));
             GameHost.Wait(2.1f);
             Assert.True(GameHost.Field<bool>(game, "gameFinishedComponentShown"));
             GameHost.BackToMainMenu();
