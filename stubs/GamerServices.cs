@@ -48,11 +48,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public string Gamertag { get; set; }
 
         public static SignedInGamerCollection SignedInGamers { get; } = new SignedInGamerCollection();
-
-        public override string ToString()
-        {
-            return Gamertag;
-        }
     }
 
     public class SignedInGamer : Gamer
@@ -67,7 +62,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class SignedInGamerCollection
     {
         public SignedInGamer this[PlayerIndex index] { get { return null; } }
-        public int Count { get { return 0; } }
     }
 
     public class GamerServicesComponent : GameComponent

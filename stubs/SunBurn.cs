@@ -47,22 +47,22 @@ namespace SynapseGaming.LightingSystem.Culling
 {
     public class ObjectManager
     {
-        public List<SceneObject> Objects { get; } = new List<SceneObject>();
+        private readonly List<SceneObject> objects = new List<SceneObject>();
 
         public void Submit(SceneObject sceneObject)
         {
-            if (!Objects.Contains(sceneObject))
-                Objects.Add(sceneObject);
+            if (!objects.Contains(sceneObject))
+                objects.Add(sceneObject);
         }
 
         public void Remove(SceneObject sceneObject)
         {
-            Objects.Remove(sceneObject);
+            objects.Remove(sceneObject);
         }
 
         public void Clear()
         {
-            Objects.Clear();
+            objects.Clear();
         }
     }
 }
@@ -113,16 +113,16 @@ namespace SynapseGaming.LightingSystem.Lights
 
     public class LightManager : Core.ISubmit<ILightRig>
     {
-        public List<ILightRig> LightRigs { get; } = new List<ILightRig>();
+        private readonly List<ILightRig> lightRigs = new List<ILightRig>();
 
         public void Submit(ILightRig lightRig)
         {
-            LightRigs.Add(lightRig);
+            lightRigs.Add(lightRig);
         }
 
         public void Clear()
         {
-            LightRigs.Clear();
+            lightRigs.Clear();
         }
     }
 

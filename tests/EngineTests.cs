@@ -200,10 +200,10 @@ namespace Tests
                 {
                     MusicModule.Get.CurrentSet = 1;
                     MusicModule.Get.playRandomFromCurrentSet();
-                    Assert.Contains(MusicModule.Get.CurrentSong.Name, new[] { "Peppy Pepe", "Feelin Good" });
+                    Assert.Contains(Microsoft.Xna.Framework.Media.MediaPlayer.Queue.ActiveSong.Name, new[] { "Peppy Pepe", "Feelin Good" });
                     MusicModule.Get.CurrentSet = 0;
                     MusicModule.Get.playRandomFromCurrentSet();
-                    Assert.Equal("Happy Alley", MusicModule.Get.CurrentSong.Name);
+                    Assert.Equal("Happy Alley", Microsoft.Xna.Framework.Media.MediaPlayer.Queue.ActiveSong.Name);
 
                     MusicModule.Get.UserMusicVolume = 1.5f;
                     Assert.Equal(1f, MusicModule.Get.UserMusicVolume);

@@ -26,7 +26,7 @@ namespace Tests
             GameHost.BackToMainMenu();
             Assert.Equal("MainMenuState", GameHost.MenuState());
             Assert.Equal(0, GameHost.Run(() => MusicModule.Get.CurrentSet));
-            Assert.Equal("Happy Alley", GameHost.Run(() => MusicModule.Get.CurrentSong.Name));
+            Assert.Equal("Happy Alley", GameHost.Run(() => MediaPlayer.Queue.ActiveSong.Name));
             Assert.Equal(MediaState.Playing, GameHost.Run(() => MediaPlayer.State));
         }
 

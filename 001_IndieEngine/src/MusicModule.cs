@@ -58,8 +58,6 @@ namespace IndieEngine
         /// </summary>
         public int CurrentSet { get; set; }
 
-        public Song CurrentSong { get { return currentSong; } }
-
         public MusicModule()
         {
             instance = this;
