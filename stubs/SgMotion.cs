@@ -73,15 +73,11 @@ namespace SgMotion.Controllers
 
     public class AnimationController
     {
-        private readonly SkinnedModelBoneCollection bones;
-        private readonly List<string> controlledBones = new List<string>();
-        private Matrix[] parentHalfSkinnedBoneTransforms;
         private AnimationClip clip;
         private TimeSpan time;
 
         public AnimationController(SkinnedModelBoneCollection skeletonBones)
         {
-            bones = skeletonBones;
             SkinnedBoneTransforms = new Matrix[skeletonBones.Count];
             for (int i = 0; i < SkinnedBoneTransforms.Length; i++)
                 SkinnedBoneTransforms[i] = Matrix.Identity;
@@ -99,14 +95,14 @@ namespace SgMotion.Controllers
         /// </summary>
         public bool IsPlaying { get { return clip != null && (LoopEnabled || time < clip.Duration); } }
 
+        // Every bone stays at rest, so which bones a controller drives, and whose pose it
+        // follows, changes nothing here.
         public void AddControlledBone(string boneName)
         {
-            controlledBones.Add(boneName);
         }
 
         public void RemoveFromControlledBonesList(string boneName)
         {
-            controlledBones.Remove(boneName);
         }
 
         public void StartClip(AnimationClip animationClip)
@@ -127,7 +123,6 @@ namespace SgMotion.Controllers
 
         public void SetParentControllerHalfSkinnedBoneTransforms(Matrix[] transforms)
         {
-            parentHalfSkinnedBoneTransforms = transforms;
         }
 
         public void Update(TimeSpan elapsedTime, Matrix parent)
