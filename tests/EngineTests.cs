@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using IndieEngine;
 using IndieEngine.Components;
 using IndieEngine.Components.D2;
+using IndieEngine.Components.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -21,17 +25,27 @@ namespace Tests
             public override void Clear() { Cleared = true; }
         }
 
+        class ThrowingComponent : GameObjectComponent
+        {
+            public ThrowingComponent(GameObject owner) : base(owner) { }
+            public override void Update(TimeSpan timeSpan) { throw new InvalidOperationException("update failed"); }
+        }
+
         [Fact]
         public void EngineProgramOpensItsWindowAndKeepsRunning()
         {
             string program = Path.Combine(AppContext.BaseDirectory, "IndieEngine.dll");
-            var start = new ProcessStartInfo("dotnet", "\"" + program + "\"") { WorkingDirectory = AppContext.BaseDirectory };
-            using (Process process = Process.Start(start))
+            // Plain, and with the arguments it parses (values with and without quotes).
+            foreach (string arguments in new[] { "", " -video -scene=level1 -screenwidth=\"1280\"" })
             {
-                bool exited = process.WaitForExit(6000);
-                if (!exited)
-                    process.Kill();
-                Assert.False(exited, "the engine program stopped on its own");
+                var start = new ProcessStartInfo("dotnet", "\"" + program + "\"" + arguments) { WorkingDirectory = AppContext.BaseDirectory };
+                using (Process process = Process.Start(start))
+                {
+                    bool exited = process.WaitForExit(6000);
+                    if (!exited)
+                        process.Kill();
+                    Assert.False(exited, "the engine program stopped on its own with arguments '" + arguments + "'");
+                }
             }
             int before = GameHost.Run(() => GameHost.Game.UpdateCounter);
             GameHost.Frames(3);
@@ -75,6 +89,33 @@ namespace Tests
             GameHost.Run(() => GameHost.Game.IsPaused = false);
             GameHost.Frames(1);
             Assert.Equal(2, paused.Updates);
+        }
+
+        [Fact]
+        public void AnUpdateThatThrowsStopsTheGameOnTheCrashScreen()
+        {
+            FieldInfo crash = typeof(IndieGame).GetField("unhandledException", BindingFlags.NonPublic | BindingFlags.Instance);
+            var (counter, thrower) = GameHost.Run(() => (new CountingComponent(new GameObject()), new ThrowingComponent(new GameObject())));
+            try
+            {
+                GameHost.Run(() =>
+                {
+                    GameHost.Game.RunOneFrame();
+                    GameHost.Game.RunOneFrame();
+                });
+                Assert.IsType<InvalidOperationException>(crash.GetValue(GameHost.Game));
+                Assert.Equal(1, counter.Updates);
+            }
+            finally
+            {
+                GameHost.Run(() =>
+                {
+                    crash.SetValue(GameHost.Game, null);
+                    GameHost.Game.RemoveGameObject(counter.Owner);
+                    GameHost.Game.RemoveGameObject(thrower.Owner);
+                });
+                GameHost.Frames(1);
+            }
         }
 
         [Fact]
@@ -188,7 +229,92 @@ namespace Tests
                 text.Size = new Vector2(1, 100);
                 text.SetText("three");
                 Assert.Equal(1, text.NewLinesCount);
+
+                // UI text: a new font rewraps it, and a word wider than the box stays whole.
+                UIText uiText = new UIText(null, "one two three");
+                uiText.Size = new Vector2(oneTwo + 1, 100);
+                uiText.SetFont("smallest");
+                Assert.Equal(new List<int> { 7, 13 }, GameHost.Field<List<int>>(uiText, "newLines"));
+                uiText.Size = new Vector2(1, 100);
+                uiText.SetText("three four");
+                Assert.Equal(new List<int> { 5, 10 }, GameHost.Field<List<int>>(uiText, "newLines"));
             });
+        }
+
+        [Fact]
+        public void UIAnimationStartsFromTheCurrentValuesOfTheElementsItDrives()
+        {
+            GameHost.Run(() =>
+            {
+                UIText text = new UIText(null, "fading");
+                UIText other = new UIText(null, "coloured");
+                text.AlphaModifier = 128;
+                other.ColorModifier = new Color(10, 20, 30);
+                UIAnimation animation = new UIAnimation { Target = text, FirstKeyIsCurrentValue = true };
+                animation.AddKey(new UIKey(0, 1, UIKey.KeyType.Alpha));
+                animation.AddKey(new UIKey(1, 0, UIKey.KeyType.Alpha));
+                animation.AddKey(new UIKey(0, Vector3.Zero));
+                animation.AddKey(new UIKey(1, new Vector3(255)));
+                animation.TargetOverrides[(int)UIKey.KeyType.Color] = other;
+
+                animation.Restart();
+                Assert.Equal(128, text.AlphaModifier);
+                Assert.Equal(new Color(10, 20, 30), other.ColorModifier);
+                animation.Update(TimeSpan.FromSeconds(0.5));
+                Assert.InRange(text.AlphaModifier, 63, 65);
+
+                animation.Update(TimeSpan.FromSeconds(1));
+                Assert.True(animation.IsFinished);
+                animation.Restart();
+                Assert.False(animation.IsFinished);
+            });
+        }
+
+        [Fact]
+        public void D2ComponentsAreDrawnFromTheirOwnListAndLoadFromFiles()
+        {
+            string file = Path.GetTempFileName();
+            var (scene, loaded) = GameHost.Run(() =>
+            {
+                D2Component sceneComponent = new D2Component(new GameObject(), false);
+                new D2Text(sceneComponent.Root, "saved");
+                sceneComponent.StoreElementsToFile(file);
+                return (sceneComponent, D2Component.LoadElementsFromFile(file, new GameObject(), true));
+            });
+            try
+            {
+                GameHost.Frames(2);
+                IList game2D = GameHost.Field<IList>(GraphicsModule.Get, "drawablesGame2D");
+                IList ui2D = GameHost.Field<IList>(GraphicsModule.Get, "drawablesUI2D");
+                Assert.True(game2D.Contains(scene) && !ui2D.Contains(scene));
+                Assert.True(ui2D.Contains(loaded) && !game2D.Contains(loaded));
+                Assert.Equal("saved", GameHost.Run(() => ((D2Text)loaded.Root.Children[0]).Text.ToString()));
+
+                // A file that fails to load is closed again.
+                File.WriteAllText(file, "<Root><D2Text");
+                Assert.ThrowsAny<System.Xml.XmlException>(() => GameHost.Run(() => scene.LoadElementsFromFile(file)));
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+                File.WriteAllText(file, "<Root><AnimationSet name=\"show\"><Animation name=\"missing\" /></AnimationSet></Root>");
+                Assert.Throws<KeyNotFoundException>(() => GameHost.Run(() => scene.LoadAnimationsFromFile(file)));
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            }
+            finally
+            {
+                File.Delete(file);
+                GameHost.Run(() =>
+                {
+                    GameHost.Game.RemoveGameObject(scene.Owner);
+                    GameHost.Game.RemoveGameObject(loaded.Owner);
+                });
+                GameHost.Frames(1);
+            }
+        }
+
+        [Fact]
+        public void PositiveModWrapsNegativeValuesIntoTheRange()
+        {
+            Assert.Equal(4, CommonTools.positiveMod(-1, 5));
+            Assert.Equal(0, CommonTools.positiveMod(-5, 5));
         }
 
         [Fact]
@@ -240,6 +366,21 @@ namespace Tests
             Assert.NotSame(data, storage.StorageData);
             Assert.Equal(7, storage.StorageData.GetIntValue("level", 0));
             Assert.Equal("tester", storage.StorageData.GetStringValue("name", ""));
+
+            // A save file that fails to load is closed again, so the next save replaces it.
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "SavedGames",
+                Path.GetFileNameWithoutExtension(Environment.ProcessPath), "Saves", "common_data.sav");
+            File.WriteAllText(file, "<Root><level>");
+            storage.LoadData(true);
+            while (storage.IsWorking)
+                System.Threading.Thread.Sleep(10);
+            storage.SaveData(data, true);
+            while (storage.IsWorking)
+                System.Threading.Thread.Sleep(10);
+            storage.LoadData(true);
+            while (storage.IsWorking)
+                System.Threading.Thread.Sleep(10);
+            Assert.Equal(7, storage.StorageData.GetIntValue("level", 0));
         }
     }
 }

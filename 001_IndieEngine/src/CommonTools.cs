@@ -108,8 +108,7 @@ namespace IndieEngine
 
         /// <summary>
         /// Hue is in degrees; saturation and value are in 0..1. RGB is returned as X, Y, Z. Hue 360
-        /// gives i = 6 and lands in the default branch. For example, hue 90 gives i = 1 and f =
-        /// 0.5.
+        /// wraps to 0, red. For example, hue 90 gives i = 1 and f = 0.5.
         /// </summary>
         public static Vector3 HSVtoRGB(float hue, float saturation, float value)
         {
@@ -120,7 +119,7 @@ namespace IndieEngine
                 return ret;
             }
 
-            hue = hue / 60;
+            hue = hue % 360 / 60;
             int i = (int)Math.Floor(hue);
             float f = hue - i;
             float p = value * ( 1 - saturation );
@@ -165,13 +164,14 @@ namespace IndieEngine
         }
 
         /// <summary>
-        /// For negative values, adds the divisor back. For example, -1 mod 5 gives -1 + 5 = 4.
+        /// For negative values, adds the divisor back. For example, -1 mod 5 gives -1 + 5 = 4, and
+        /// -5 mod 5 gives 0.
         /// </summary>
         public static int positiveMod(int value, int divisor)
         {
             if (value < 0)
             {
-                return value % divisor + divisor;
+                return (value % divisor + divisor) % divisor;
             }
             else
             {

@@ -119,17 +119,6 @@ namespace IndieEngine
 
 			//Thread index 0
 			mainThread = Thread.CurrentThread;
-
-			//If threading is activated, it creates and start the update GameObjects threads.
-			if(threadingEnabled)
-			{
-				for (int i = 0; i < NumUpdateThreads; i++)
-				{
-					updateGameObjectsThreads[i] = new Thread(updateGameObjects);
-					updateGameObjectsThreads[i].Start();
-				}
-			}
-
 		}
 
 		/// <summary>
@@ -178,7 +167,9 @@ namespace IndieEngine
 		protected string extractValueFromArgument(string argument)
 		{
 			// Returns the text between the first and the last double quote, e.g. -scene="abc"
-			// gives abc.
+			// gives abc; without quotes, the text after the '=', e.g. -scene=abc gives abc.
+			if (argument.IndexOf("\"") == -1)
+				return argument.Substring(argument.IndexOf("=") + 1);
 			return argument.Substring(argument.IndexOf("\"") + 1, argument.LastIndexOf("\"") - argument.IndexOf("\"") - 1);
 		}
 
@@ -213,6 +204,17 @@ namespace IndieEngine
 		 */
 		protected override void LoadContent()
 		{
+			//If threading is activated, it creates and start the update GameObjects threads. This
+			//runs after the constructors, so a derived game can enable threading in its own.
+			if(threadingEnabled)
+			{
+				for (int i = 0; i < NumUpdateThreads; i++)
+				{
+					updateGameObjectsThreads[i] = new Thread(updateGameObjects);
+					updateGameObjectsThreads[i].Start();
+				}
+			}
+
 			base.LoadContent();
 			Fonts.LoadContent();
 			GraphicsModule.Get.LoadContent();
@@ -391,17 +393,24 @@ namespace IndieEngine
 				}
 			}
 
-			//If threading is not enabled, update game objects here.
-			if (!threadingEnabled)
+			//If threading is not enabled, update game objects here, until an exception is recorded.
+			if (!threadingEnabled && unhandledException == null)
 			{
-				//Game objects is updated.
-
-				foreach (GameObject gameObject in gameObjects)
+				try
 				{
-					if (!isPaused || gameObject.UpdateThoughPaused)
+					//Game objects is updated.
+
+					foreach (GameObject gameObject in gameObjects)
 					{
-						gameObject.Update(updateTime);
+						if (!isPaused || gameObject.UpdateThoughPaused)
+						{
+							gameObject.Update(updateTime);
+						}
 					}
+				}
+				catch (Exception ex)
+				{
+					unhandledException = ex;
 				}
 			}
 

@@ -101,6 +101,11 @@ namespace IndieEngine
             {
                 wasFreeCameraActive = false;
             }
+            if (DebugKeysEnabled)
+            {
+                applyDebugKeys();
+                applyBloomDebug();
+            }
             // Mouse & Keyboard
             previousMouseState = Mouse.GetState();
             previousKeyboardState = Keyboard.GetState();

@@ -124,7 +124,7 @@ namespace IndieEngine
             // Ask the user to select a device to store saved data
             if (storageDevice == null)
                 chooseDevice();
-            // If BeginShowSelector throws, callbackPending stays false, the loop ends at once, and
+            // If BeginShowSelector throws, callbackPending is false again, the loop ends at once, and
             // storage is disabled.
             while (storageDevice == null && callbackPending)
                 Thread.Sleep(1);
@@ -171,21 +171,21 @@ namespace IndieEngine
                 }
                 string filePath = GetFilePath();
                 // OpenContainer blocks until the container is open.
-                StorageContainer container = OpenContainer(storageDevice, "Saves");
-                // The file is created first so that the Truncate open below, which needs an
-                // existing file, succeeds on the first save.
-                if (!container.FileExists(filePath))
+                using (StorageContainer container = OpenContainer(storageDevice, "Saves"))
                 {
-                    Stream stream = container.CreateFile(filePath);
-                    stream.Close();
+                    // The file is created first so that the Truncate open below, which needs an
+                    // existing file, succeeds on the first save.
+                    if (!container.FileExists(filePath))
+                    {
+                        Stream stream = container.CreateFile(filePath);
+                        stream.Close();
+                    }
+                    if (container.FileExists(filePath))
+                    {
+                        using (Stream stream = container.OpenFile(filePath, FileMode.Truncate, FileAccess.Write, FileShare.None))
+                            storageData.StoreToStream(stream);
+                    }
                 }
-                if (container.FileExists(filePath))
-                {
-                    Stream stream = container.OpenFile(filePath, FileMode.Truncate, FileAccess.Write, FileShare.None);
-                    storageData.StoreToStream(stream);
-                    stream.Close();
-                }
-                container.Dispose();
             }
             catch (Exception ex)
             {
@@ -206,18 +206,18 @@ namespace IndieEngine
                     isLoading = false;
                     return;
                 }
-                StorageContainer container = OpenContainer(storageDevice, "Saves");
-                string filePath = GetFilePath();
-                // Replaced before the read, so a missing file leaves fresh default data rather
-                // than the previous contents.
-                storageData = new StorageData();
-                if (container.FileExists(filePath))
+                using (StorageContainer container = OpenContainer(storageDevice, "Saves"))
                 {
-                    Stream stream = container.OpenFile(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    storageData.LoadFromStream(stream);
-                    stream.Close();
+                    string filePath = GetFilePath();
+                    // Replaced before the read, so a missing file leaves fresh default data rather
+                    // than the previous contents.
+                    storageData = new StorageData();
+                    if (container.FileExists(filePath))
+                    {
+                        using (Stream stream = container.OpenFile(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                            storageData.LoadFromStream(stream);
+                    }
                 }
-                container.Dispose();
             }
             catch (Exception ex)
             {
@@ -250,13 +250,14 @@ namespace IndieEngine
         {
             try
             {
-                StorageDevice.BeginShowSelector(deviceSelectorCallback, null);
-                // Set after BeginShowSelector returns, so the flag is only raised when the
-                // selector started.
+                // Raised before the selector starts, since its callback may clear it before
+                // BeginShowSelector returns.
                 callbackPending = true;
+                StorageDevice.BeginShowSelector(deviceSelectorCallback, null);
             }
             catch (Exception ex)
             {
+                callbackPending = false;
                 System.Diagnostics.Debug.WriteLine("Exception during device selector BEGIN:" + ex.Message);
             }
         }

@@ -146,7 +146,7 @@ namespace IndieEngine.Components{
         {
             base.PreUpdate();
 
-            if (!AddedToGraphicsModule)
+            if (isUIComponent && !AddedToGraphicsModule)
             {
                 GraphicsModule.Get.AddDrawableUI2D(this);
                 AddedToGraphicsModule = true;
@@ -533,9 +533,10 @@ namespace IndieEngine.Components{
         {
             // Loaded elements are added to the existing root without clearing it first, so loading
             // twice duplicates the elements.
-            System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
-
-            XDocument xmlDocument = XDocument.Load(CreateSafeReader(stream));
+            XDocument xmlDocument;
+            using (System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+            using (XmlReader reader = CreateSafeReader(stream))
+                xmlDocument = XDocument.Load(reader);
 
             // The scrolling factor is read from the root element's attributes. If it is missing,
             // the current value stays.
@@ -551,9 +552,6 @@ namespace IndieEngine.Components{
             {
                 ProcessElement(elm, Root);
             }
-
-
-            stream.Close();
         }
 
         /// <summary>
@@ -566,12 +564,14 @@ namespace IndieEngine.Components{
         public static D2Component LoadElementsFromFile(String filePath, GameObject gameObject, bool isUIComponent)
         {
             // The component is built without an owner so that the constructor does not register
-            // it. It is registered below once the owner is set.
+            // it. A game component is registered below once the owner is set; a UI component
+            // registers itself in its first PreUpdate.
             D2Component component = new D2Component(null, isUIComponent);
             component.LoadElementsFromFile(filePath);
             component.Owner = gameObject;
             gameObject.AddComponent(component);
-            GraphicsModule.Get.AddDrawableGame2D(component);
+            if (!isUIComponent)
+                GraphicsModule.Get.AddDrawableGame2D(component);
             return component;
         }
 
@@ -616,9 +616,10 @@ namespace IndieEngine.Components{
 
         public void LoadAnimationsFromFile(string filePath)
         {
-            System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
-
-            XDocument xmlDocument = XDocument.Load(CreateSafeReader(stream));
+            XDocument xmlDocument;
+            using (System.IO.FileStream stream = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+            using (XmlReader reader = CreateSafeReader(stream))
+                xmlDocument = XDocument.Load(reader);
 
             // Sets are not cleared, so entries loaded here are added to any sets that already
             // exist.
@@ -649,8 +650,6 @@ namespace IndieEngine.Components{
                 }
 
             }
-
-            stream.Close();
         }
 
 

@@ -191,6 +191,11 @@ namespace IndieEngine.Components
                 cameraParameters.Text.Append(GraphicsModule.Get.GetActiveCamera().PosRotScaleComponent.Rotation.Z);
                 cameraParameters.ProcessText();
             }
+            else
+            {
+                names.IsHidden = values.IsHidden = false;
+                cameraParameters.SetText("");
+            }
 
             if (developmentText.Text.Length > 0)
             {

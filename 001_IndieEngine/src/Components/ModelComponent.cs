@@ -66,8 +66,7 @@ namespace IndieEngine.Components
 
 
         /// <summary>
-        /// One buffer shared by all instances, so a model with more than 50 bones would overflow it
-        /// when absolute transforms are copied.
+        /// One buffer shared by all instances; setModel grows it for a model with more bones.
         /// </summary>
         private static Matrix[] absoluteBoneTransforms = new Matrix[50];
 
@@ -145,6 +144,7 @@ namespace IndieEngine.Components
             {
                 setModel(newModel);
                 AddModelToScene();
+                newModel = null;
             }
 
             CopyPosRotScaleToSceneObject();
@@ -231,6 +231,8 @@ namespace IndieEngine.Components
         public virtual void setModel(Model model)
         {
             this.model = model;
+            if (absoluteBoneTransforms.Length < model.Bones.Count)
+                absoluteBoneTransforms = new Matrix[model.Bones.Count];
             textures = new Texture[model.Meshes.Count];
             for (int i = 0; i < model.Meshes.Count; i++)
             {
@@ -361,12 +363,11 @@ namespace IndieEngine.Components
                     }
                 }
                 float diff = timeDiff * animationSpeed;
-                // The speed is applied twice, so at speed 2 a 16 ms frame advances the clip by 64
-                // ms. The value is truncated to whole milliseconds, so 0.9 ms advances nothing.
-                animationPlayer.Update(new TimeSpan(0, 0, 0, 0, (int)(diff * 1000 * animationSpeed)), true, Matrix.Identity);
+                // At speed 2 a 16 ms frame advances the clip by 32 ms.
+                animationPlayer.Update(TimeSpan.FromTicks((long)(diff * TimeSpan.TicksPerSecond)), true, Matrix.Identity);
                 if (doBlending)
                 {
-                    blendAnimationPlayer.Update(new TimeSpan(0, 0, 0, 0, (int)(diff * 1000 * animationSpeed)), true, Matrix.Identity);
+                    blendAnimationPlayer.Update(TimeSpan.FromTicks((long)(diff * TimeSpan.TicksPerSecond)), true, Matrix.Identity);
                 }
 
                 prepareBones();
@@ -639,8 +640,10 @@ namespace IndieEngine.Components
             if (looped && currentAnimation == null && name == null)
             return;
             SkinnedModel.AnimationClip clip = skinningData.AnimationClips["AnimationSet0"];
+            // The first animation starts at once; later ones blend from the one playing.
+            string previousAnimation = currentAnimation;
             currentAnimation = name;
-            if (currentAnimation == null)
+            if (previousAnimation == null)
             {
                 animationPlayer.StartClip(clip,
                         animations[name].begin,
@@ -678,15 +681,15 @@ namespace IndieEngine.Components
                     for (int i = 0; i < transforms.Length; i++)
                     {
                         // A bone moved by only one of the players takes that player's transform
-                        // fully, and bones moved by neither keep their last value. The blend value
-                        // changed here also applies to every bone after this one.
+                        // fully, and bones moved by neither keep their last value.
                         if (notMoved[i] || blendNotMoved[i])
                         {
+                            float boneBlend = blend;
                             if (!notMoved[i])
-                                blend = 1;
+                                boneBlend = 1;
                             if (!blendNotMoved[i])
-                                blend = 0;
-                            bonesAnimations[i] = Matrix.Lerp(transforms[i], BlendTransforms[i], blend);
+                                boneBlend = 0;
+                            bonesAnimations[i] = Matrix.Lerp(transforms[i], BlendTransforms[i], boneBlend);
                         }
                     }
                     // Clears the moved flags so the next frame only reports bones transformed

@@ -174,6 +174,7 @@ namespace IndieEngine.Components.D2
         public void Restart()
         {
             time = 0;
+            isFinished = false;
             forceFinished = false;
 
             for (int i = 0; i < currentKeysIndices.Length; i++)

@@ -64,7 +64,7 @@ namespace IndieEngine.Components.D2
 
         public override void PostUpdate()
         {
-            base.PreUpdate();
+            base.PostUpdate();
             foreach (D2Element child in children)
             {
                 child.PostUpdate();
@@ -77,11 +77,8 @@ namespace IndieEngine.Components.D2
             if (isHiddenDrawValue || colorDrawValue.A == 0)
                 return;
 
-            if (DebugComponent.Get != null)
-            {
-                foreach (var d2Element in childrenDrawCopy)
-                    d2Element.Draw(screenOffset);
-            }
+            foreach (var d2Element in childrenDrawCopy)
+                d2Element.Draw(screenOffset);
         }
 
         /// <summary>

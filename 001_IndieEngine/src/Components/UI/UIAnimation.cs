@@ -132,8 +132,9 @@ namespace IndieEngine.Components.UI
         }
 
         /// <summary>
-        /// Replaces each channel's first key with the target's current modifier, so the animation
-        /// starts from where the element is now. Alpha and color use byte values 0 to 255.
+        /// Replaces each channel's first key with the current modifier of the element the channel
+        /// drives, so the animation starts from where the element is now. Alpha uses 0 to 1, color
+        /// byte values 0 to 255.
         /// </summary>
         private void CopyFirstKeyFromCurrentValue()
         {
@@ -145,18 +146,19 @@ namespace IndieEngine.Components.UI
                     continue;
 
                 UIKey key = keys[k][0];
+                UIElement element = targetOverrides[k] != null ? targetOverrides[k] : Target;
 
                 if (k == (int)UIKey.KeyType.Alpha) // Alpha
-                    key.data = new Vector3(Target.ColorModifier.A, 0, 0);
+                    key.data = new Vector3(element.ColorModifier.A / 255f, 0, 0);
 
                 if (k == (int)UIKey.KeyType.Scale) // Scale
-                    key.data = new Vector3(Target.ScaleModifier, 0, 0);
+                    key.data = new Vector3(element.ScaleModifier, 0, 0);
 
                 if (k == (int)UIKey.KeyType.Position) // Position
-                    key.data = new Vector3(Target.PositionModifier.X, Target.PositionModifier.Y, 0);
+                    key.data = new Vector3(element.PositionModifier.X, element.PositionModifier.Y, 0);
 
                 if (k == (int)UIKey.KeyType.Color) // Color
-                    key.data = new Vector3(Target.ColorModifier.R, Target.ColorModifier.G, Target.ColorModifier.B);
+                    key.data = new Vector3(element.ColorModifier.R, element.ColorModifier.G, element.ColorModifier.B);
 
                 keys[k][0] = key;
             }
@@ -169,6 +171,7 @@ namespace IndieEngine.Components.UI
         public void Restart()
         {
             time = 0;
+            isFinished = false;
             forceFinished = false;
 
             for (int i = 0; i < currentKeysIndices.Length; i++)

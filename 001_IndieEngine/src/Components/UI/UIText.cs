@@ -71,7 +71,6 @@ namespace IndieEngine.Components.UI
         public UIText(UIGroup parent)
             : base(parent)
         {
-            // Sets the fields directly instead of through Font, so no wrap is run on empty text.
             SetFont("default");
         }
 
@@ -95,6 +94,7 @@ namespace IndieEngine.Components.UI
             // A missing shadow font keeps whatever shadow font was set before.
             if (pair.Value != null)
                 shadowFont = pair.Value;
+            ProcessText();
         }
 
         public override void PreUpdate()
@@ -156,13 +156,13 @@ namespace IndieEngine.Components.UI
                 if (textVerticalAlignmentDrawValue == VerticalAlignmentType.Bottom)
                     alignmentOffset += new Vector2(0, sizeDrawValue.Y - newLinesDrawValue.Count * fontDrawValue.LineSpacing * fontSizeDrawValue) * scaleDrawValue;
 
-                Vector2 lineOffset = positionDrawValue + alignmentOffset + new Vector2(0, fontDrawValue.LineSpacing * fontSize * scaleDrawValue * i);
+                Vector2 lineOffset = positionDrawValue + alignmentOffset + new Vector2(0, fontDrawValue.LineSpacing * fontSizeDrawValue * scaleDrawValue * i);
 
                 // The shadow is drawn first at the same spot so the main text lands on top of it.
                 if (shadowFontDrawValue != null)
-                    GraphicsModule.Get.SpriteBatch.DrawString(shadowFontDrawValue, singleLineDrawInstance, lineOffset, colorDrawValue, 0, Vector2.Zero, fontSize * scaleDrawValue, SpriteEffects.None, 0);
+                    GraphicsModule.Get.SpriteBatch.DrawString(shadowFontDrawValue, singleLineDrawInstance, lineOffset, colorDrawValue, 0, Vector2.Zero, fontSizeDrawValue * scaleDrawValue, SpriteEffects.None, 0);
 
-                GraphicsModule.Get.SpriteBatch.DrawString(fontDrawValue, singleLineDrawInstance, lineOffset, colorDrawValue, 0, Vector2.Zero, fontSize * scaleDrawValue, SpriteEffects.None, 0);
+                GraphicsModule.Get.SpriteBatch.DrawString(fontDrawValue, singleLineDrawInstance, lineOffset, colorDrawValue, 0, Vector2.Zero, fontSizeDrawValue * scaleDrawValue, SpriteEffects.None, 0);
 
                 lowerBound = newLinesDrawValue[i];
             }
@@ -216,8 +216,8 @@ namespace IndieEngine.Components.UI
                     singleLine.Append(text, end, i - end);
 
                     // A word that pushes the line past the width ends the line at the gap before
-                    // that word.
-                    if (font.MeasureString(singleLine).X * fontSize >= Size.X)
+                    // that word. The first word of a line always stays on it, however wide it is.
+                    if (end > naiveSplit && font.MeasureString(singleLine).X * fontSize >= Size.X)
                         break;
                     else if (i == text.Length)
                     {
