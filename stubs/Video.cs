@@ -31,7 +31,7 @@ namespace Microsoft.Xna.Framework.Media
         }
     }
 
-    public sealed class VideoPlayer
+    public sealed class VideoPlayer : System.IDisposable
     {
         private Video video;
         private readonly Stopwatch clock = new Stopwatch();
@@ -74,6 +74,12 @@ namespace Microsoft.Xna.Framework.Media
                 frame.SetData(pixels);
             }
             return frame;
+        }
+
+        public void Dispose()
+        {
+            if (frame != null)
+                frame.Dispose();
         }
     }
 }

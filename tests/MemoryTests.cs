@@ -102,6 +102,11 @@ namespace Tests
             Assert.Equal(new[] { 0, 8 }, GameHost.Field<int[]>(memory, "playerScores"));
             GameHost.Frames(1);
             Assert.EndsWith("wins the game!", GameHost.Message(memory));
+
+            // Restart covers the tiles again and starts the end timer anew.
+            GameHost.Run(() => memory.Restart());
+            Assert.All(GameHost.Field<IList>(memory, "blocks").Cast<object>(), b => Assert.False(GameHost.Property<bool>(b, "Uncovered")));
+            Assert.Equal(0, GameHost.Field<float>(memory, "gameFinishedTime"));
             GameHost.BackToMainMenu();
         }
     }

@@ -187,7 +187,53 @@ namespace Tests
             WordPuzzleGame game = NewCrossingWords("cats", false);
             Assert.Equal("Word score: 4\nLong word bonus: 1\nYour total score: 5", Lay(game, 4, 7, 4, 0, 1));
             Assert.Equal(5, GameHost.Field<int[]>(game, "playerScores")[0]);
+
+            // Shuffle with fewer letters left than a hand keeps the hand it draws.
+            game = NewCrossingWords("", false);
+            IList hand = GameHost.Field<IList[]>(game, "hands")[0];
+            GameHost.Run(() =>
+            {
+                IList bag = GameHost.Field<IList>(game, "bag");
+                while (bag.Count > 3)
+                    bag.RemoveAt(0);
+                while (hand.Count > 4)
+                    hand.RemoveAt(0);
+            });
+            GameHost.Press(Keys.Home);
+            Assert.Equal(7, GameHost.Run(() => hand.Count));
             GameHost.BackToMainMenu();
+        }
+
+        [Fact]
+        public void WordListsWithWindowsLineEndsAndBlankLinesLoadTheirWords()
+        {
+            string folder = System.IO.Path.Combine(Microsoft.Xna.Framework.Storage.StorageContainer.TitleLocation, "Content", "Words");
+            string dictionaryFile = System.IO.Path.Combine(folder, "word.lst.txt");
+            string basicFile = System.IO.Path.Combine(folder, "basiclist.txt");
+            string dictionaryText = System.IO.File.ReadAllText(dictionaryFile);
+            string basicText = System.IO.File.ReadAllText(basicFile);
+            List<string> basicWords = (List<string>)typeof(AnagramsGame).GetField("basicWordsList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Action reload = () => GameHost.Run(() =>
+            {
+                WordPuzzleGame.dictionary.Clear();
+                basicWords.Clear();
+                WordPuzzleGame.LoadContent();
+                AnagramsGame.LoadContent();
+            });
+            try
+            {
+                System.IO.File.WriteAllText(dictionaryFile, "cat\r\ndog\r\n");
+                System.IO.File.WriteAllText(basicFile, "stone\r\n\r\nnotes\r\n");
+                reload();
+                Assert.True(WordPuzzleGame.dictionary.ContainsKey("cat") && WordPuzzleGame.dictionary.ContainsKey("dog"));
+                Assert.Equal(new[] { "stone", "notes" }, basicWords);
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(dictionaryFile, dictionaryText);
+                System.IO.File.WriteAllText(basicFile, basicText);
+                reload();
+            }
         }
     }
 }

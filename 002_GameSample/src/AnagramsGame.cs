@@ -328,16 +328,16 @@ namespace GameSample
                         end = basicWordsString.Length;
                     }
 
-                    // Only '\n' is stripped, so a '\r' before it would stay in the word and the
-                    // dictionary lookup would not match.
-                    string s = basicWordsString.Substring(start + 2, end - (start + 2));
+                    // The '\r' of a line that ends in "\r\n" is dropped with the '\n'.
+                    string s = basicWordsString.Substring(start + 2, end - (start + 2)).TrimEnd('\r');
 
                     // lower
                     {
                         // Lowercasing keeps every letter inside the 'a' to 'z' range that Block
-                        // needs to index blockModels.
+                        // needs to index blockModels. A blank line is no word.
                         string temp = s.ToLower();
-                        basicWordsList.Add(temp);
+                        if (temp.Length > 0)
+                            basicWordsList.Add(temp);
                     }
 
                     start = end - 1;

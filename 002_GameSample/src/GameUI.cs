@@ -87,9 +87,6 @@ namespace GameSample
             }
             {
                 D2Image img = new D2Image(speechGroup, speechBubbleImage);
-                // The bubble image stays hidden, so the group's fade animations only affect what
-                // is visible inside the group.
-                img.IsHidden = true;
                 
                 img.Scale = 0.65f;
                 img.AlignToCenter();

@@ -53,6 +53,8 @@ namespace GameSample
                 if (tmpint == 1)
                 {
                     player.items.RemoveAt(activeItem);
+                    if (activeItem == player.items.Count && activeItem > 0)
+                        activeItem--;
                 }
             }
 
@@ -73,22 +75,24 @@ namespace GameSample
                 if (!used)
                 {
                     player.items.RemoveAt(activeItem);
+                    if (activeItem == player.items.Count && activeItem > 0)
+                        activeItem--;
                 }
-                
-                if (key == 'K' && activeItem > 0)
-                {
-                    // These branches swap the active item with its neighbour to reorder the list.
-                    Item nacasovac = player.items[activeItem];
-                    player.items[activeItem] = player.items[activeItem - 1];
-                    player.items[activeItem - 1] = nacasovac;
-                }
-                if (key == 'M' && activeItem < player.items.Count - 1)
-                {
+            }
 
-                    Item nacasovac = player.items[activeItem];
-                    player.items[activeItem] = player.items[activeItem + 1];
-                    player.items[activeItem + 1] = nacasovac;
-                }
+            if (key == 'K' && activeItem > 0)
+            {
+                // These branches swap the active item with its neighbour to reorder the list.
+                Item nacasovac = player.items[activeItem];
+                player.items[activeItem] = player.items[activeItem - 1];
+                player.items[activeItem - 1] = nacasovac;
+            }
+            if (key == 'M' && activeItem < player.items.Count - 1)
+            {
+
+                Item nacasovac = player.items[activeItem];
+                player.items[activeItem] = player.items[activeItem + 1];
+                player.items[activeItem + 1] = nacasovac;
             }
         }
     }

@@ -173,8 +173,9 @@ namespace GameSample
         /// </summary>
         private void LoadFromFile(string filePath)
         {
-            FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
-            XDocument doc = XDocument.Load(stream);
+            XDocument doc;
+            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None))
+                doc = XDocument.Load(stream);
 
             foreach (XAttribute attrib in doc.Root.Attributes())
             {
@@ -193,8 +194,6 @@ namespace GameSample
                     AddElement(newElement);
                 }              
             }
-
-            stream.Close();
         }
 
         public void AddElement(Element element)
@@ -353,7 +352,7 @@ namespace GameSample
             result.Clear();
             foreach (Player player in players)
             {
-                if (Polygon.polygonListsCollision(colliders, null).Count > 0)
+                if (Polygon.polygonListsCollision(colliders, player.Colliders).Count > 0)
                 {
                     result.Add(player);
                 }
@@ -679,7 +678,10 @@ namespace GameSample
                     i--;
 
                     int key = elementToRemove.GetKey();
-                    advancedElementsByX[key].Remove(elementToRemove);
+                    if (!elementToRemove.isAlwaysUpdated)
+                        advancedElementsByX[key].Remove(elementToRemove);
+                    else
+                        alwaysUpdatedAdvancedElements.Remove(elementToRemove);
                 }
             }
         }
@@ -818,6 +820,8 @@ namespace GameSample
             Colliders.Clear();
             collidersByX.Clear();
             alwaysUpdatedAdvancedElements.Clear();
+            toBeAddedElements.Clear();
+            toBeRemovedAddedElements.Clear();
             generatedRange = 0;
             wasDoorGenerated = false;
             // Forces a collection after dropping the whole level, so the pause happens during the

@@ -286,7 +286,7 @@ namespace GameSample
             gameFinished = false;
             gameFinishedComponentShown = false;
 
-            gameFinished = false;
+            gameFinishedTime = 0;
 
             gameFinishedComponent.Restart();
 

@@ -315,7 +315,8 @@ namespace GameSample
         {
             lastHitSoundTime = 0;
             die();
-            InputModule.Get.MainController.SetVibration(0.5f);
+            if (InputModule.Get.MainController != null)
+                InputModule.Get.MainController.SetVibration(0.5f);
         }
 
         public float getDirectionFactor()
@@ -490,7 +491,7 @@ namespace GameSample
                         player.avatarComponent.PlayAnimation(AvatarComponent.AnimationType.JumpStart, 2);
                     }
 
-                    if (InputModule.Get.MainController.getVector2(Action.Move).Y < 0)
+                    if (InputModule.Get.MainController != null && InputModule.Get.MainController.getVector2(Action.Move).Y < 0)
                     {
                         player.position += new Vector3(0, -7, 0) * timeSpan.TotalSecondsF();
                         Level.Get.wasDownPressed = true;
@@ -581,7 +582,7 @@ namespace GameSample
                         player.movementVector.Y -= 30 * timeSpan.TotalSecondsF();
                     }
 
-                    if (InputModule.Get.MainController.getVector2(Action.Move).Y < 0)
+                    if (InputModule.Get.MainController != null && InputModule.Get.MainController.getVector2(Action.Move).Y < 0)
                     {
                         player.position += new Vector3(0, -7, 0) * timeSpan.TotalSecondsF();
                         Level.Get.wasDownPressed = true;

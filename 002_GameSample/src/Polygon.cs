@@ -195,12 +195,11 @@ namespace GameSample
 
 		public static bool fastCollision(Polygon A, Polygon B)
 		{
-			// Uses the raw position without middle, unlike Position. The test matches the true
-			// location only when middle is zero.
-			Vector2 ApMin = A.position + A.min;
-			Vector2 ApMax = A.position + A.max;
-			Vector2 BpMin = B.position + B.min;
-			Vector2 BpMax = B.position + B.max;
+			// min and max are relative to the middle, so they are placed around Position.
+			Vector2 ApMin = A.Position + A.min;
+			Vector2 ApMax = A.Position + A.max;
+			Vector2 BpMin = B.Position + B.min;
+			Vector2 BpMax = B.Position + B.max;
 
 			// handle the collision detection fastly
 			if (ApMax.X < BpMin.X || BpMax.Y < ApMin.Y ||

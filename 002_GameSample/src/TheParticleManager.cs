@@ -23,7 +23,7 @@ namespace GameSample
 
         protected List<List<ParticleEffect>> particleEffectsByLayer = new List<List<ParticleEffect>>();
 
-        private bool preparingParticlesForDrawing = false;
+        private volatile bool preparingParticlesForDrawing = false;
         Thread thread;
 
         public enum DrawLayer

@@ -185,14 +185,13 @@ namespace GameSample
 
                     i--;
                 }
-
-                // The bars approach their targets at a rate of 3 per second times the frame time.
-                // This runs once per console line, so the bars only animate while at least one
-                // message exists.
-                enemyHealthBar.Size = new Vector2(MathHelper.Lerp(enemyHealthBar.Size.X, targetHealthBarSize, timeSpan.TotalSecondsF() * 3f), enemyHealthBarFullSize.Y);
-                playerHealthBar.Size = new Vector2(MathHelper.Lerp(playerHealthBar.Size.X, targetPlayerHealthBarSize, timeSpan.TotalSecondsF() * 3f), playerBarFullSize.Y);
-                playerManaBar.Size = new Vector2(MathHelper.Lerp(playerManaBar.Size.X, targetPlayerManaBarSize, timeSpan.TotalSecondsF() * 3f), playerBarFullSize.Y);
             }
+
+            // The bars approach their targets at a rate of 3 per second times the frame time,
+            // once per frame.
+            enemyHealthBar.Size = new Vector2(MathHelper.Lerp(enemyHealthBar.Size.X, targetHealthBarSize, timeSpan.TotalSecondsF() * 3f), enemyHealthBarFullSize.Y);
+            playerHealthBar.Size = new Vector2(MathHelper.Lerp(playerHealthBar.Size.X, targetPlayerHealthBarSize, timeSpan.TotalSecondsF() * 3f), playerBarFullSize.Y);
+            playerManaBar.Size = new Vector2(MathHelper.Lerp(playerManaBar.Size.X, targetPlayerManaBarSize, timeSpan.TotalSecondsF() * 3f), playerBarFullSize.Y);
         }
 
         /// <summary>

@@ -72,5 +72,11 @@ namespace GameSample
 
             MusicModule.Get.GameMusicVolume = 1;
         }
+
+        public override void Clear()
+        {
+            base.Clear();
+            videoPlayer.Dispose();
+        }
     }
 }

@@ -120,10 +120,9 @@ namespace GameSample
                 int lineEnd = allWordsList.IndexOf('\n', previousEnd + 2);
                 if (lineEnd == -1)
                     lineEnd = allWordsList.Length;
-                // The word ends just before '\n' and so keeps its trailing '\r', unless it is the
-                // last line; the words stored therefore hold that '\r' for every line that ends in
-                // "\r\n".
-                string word = allWordsList.Substring(previousEnd + 2, lineEnd - (previousEnd + 2));
+                // The word ends just before '\n'; a trailing '\r' of a line that ends in "\r\n" is
+                // dropped.
+                string word = allWordsList.Substring(previousEnd + 2, lineEnd - (previousEnd + 2)).TrimEnd('\r');
                 // Dictionary.Add throws on a duplicate line, so the word list must hold each line
                 // only once. Calling LoadContent a second time also throws for the same reason.
                 dictionary.Add(word, null);
@@ -432,7 +431,7 @@ namespace GameSample
 
                         // With an empty bag, Shuffle drops the hand for good. When every hand is
                         // empty, the end-game check below fires.
-                        if (controller.getBool((int)WordPuzzleGame.Actions.Shuffle, true) && mg.bag.Count == 0)
+                        else if (controller.getBool((int)WordPuzzleGame.Actions.Shuffle, true) && mg.bag.Count == 0)
                         {
                             while (mg.newBlocks.Count > 0)
                             {

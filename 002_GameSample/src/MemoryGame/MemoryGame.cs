@@ -344,8 +344,10 @@ namespace GameSample.MemoryGame
 		public override void Restart()
 		{
 			base.Restart();
-			// Opens input for the first pick and clears all pair state. Restart does not reshuffle
-			// the tiles or cover them again.
+			// Opens input for the first pick and clears all pair state. Restart covers the tiles
+			// again but does not reshuffle them.
+			foreach (Block b in blocks)
+				b.Uncovered = false;
 			canUncover = true;
 			playerScores[0] = playerScores[1] = 0;
 			selected = 0;

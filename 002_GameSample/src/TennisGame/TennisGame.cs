@@ -393,7 +393,7 @@ namespace GameSample.TennisGame
                 float targetDist = (targetPos - new Vector3(ballPosition.X, 0, ballPosition.Z)).Length();
                 float tegretTime = targetDist / ballSpeed.Length();
                 float netDist = Math.Abs(ballPosition.Z);
-                float netTime = netDist / ballSpeed.Length();
+                float netTime = netDist / Math.Abs(ballSpeed.Z);
 
                 // Chooses the vertical speed so the ball reaches Y = 0 at time t under Gravity 4:
                 // vy = (2t² − y0)/t. For example, y0 = 1 and t = 1 gives vy = 1.

@@ -154,6 +154,9 @@ namespace GameSample.Zombies
 
             base.Update(gameTime);
 
+            // Counted before the early return, so the time after death keeps growing.
+            timeAfterDeath += time;
+
             if (isDead)
                 return;
 
@@ -196,8 +199,6 @@ namespace GameSample.Zombies
 
             // Clamped again because the push-out can carry the character past the level edge.
             checkClampPosition();
-
-            timeAfterDeath += time;
 
             updateCollisions();
 

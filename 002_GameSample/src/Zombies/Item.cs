@@ -90,9 +90,9 @@ namespace GameSample.Zombies
             // From 11 s the scale drops to 1 for the first 0.38 s of every second. This blinking
             // lasts until RemoveAfter, 15 s by default.
             if (LifeTime > 11 && LifeTime % 1 < 0.38f)
-                posRotScaleComponent.Scale = new Vector3(1);
+                posRotScaleComponent.Scale = new Vector3(1) * scale;
             else
-                posRotScaleComponent.Scale = new Vector3(1.5f);
+                posRotScaleComponent.Scale = new Vector3(1.5f) * scale;
             
 
             modelComponent.CopyPosRotScaleToSceneObject();

@@ -338,7 +338,7 @@ namespace GameSample.Zombies
         public override void Clear()
         {
             base.Clear();
-            Get.Clear();
+            instance = null;
         }
         
         public Vector3 LightDirection

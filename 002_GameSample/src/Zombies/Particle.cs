@@ -62,7 +62,6 @@ namespace GameSample.Zombies
             position = Vector3.Zero;
             particleColor = Color.White;
             MovementVector = Vector3.Zero;
-            size = 0;
             rotation = 0;
         }
 

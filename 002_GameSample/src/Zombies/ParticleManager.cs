@@ -275,6 +275,7 @@ namespace GameSample.Zombies
             {
                 item.Clear();
             }
+            addList.Clear();
             ParticleAction.clear();
         }
 	}

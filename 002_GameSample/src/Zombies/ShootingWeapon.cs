@@ -383,13 +383,11 @@ namespace GameSample.Zombies
                 else
                 {
                     // Splits the frame into sub-steps so fast bullets do not pass through enemies.
-                    // The GameTime elapsed value is rounded down to whole milliseconds, so steps
-                    // under 1 ms move nothing.
                     float timeStep = elapsedSeconds / updateSteps;
 
                     for (int i = 0; i < updateSteps; i++)
                     {
-                        base.Update(new GameTime(TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, new TimeSpan(0, 0, 0, 0, (int)(1000 * timeStep))));
+                        base.Update(new GameTime(TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.FromTicks((long)(timeStep * TimeSpan.TicksPerSecond))));
 
                         if (MovementVector != Vector2.Zero && !hasOwnBulletTransform)
                             posRotScaleComponent.Rotation = posRotScaleComponent.Rotation.SetY(CommonTools.angleFrom(MovementVector));

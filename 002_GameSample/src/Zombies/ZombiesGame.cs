@@ -281,9 +281,9 @@ namespace GameSample.Zombies
                     extraInfos[index].Text.Append(Players[i].getCurrentWeapon().powerLevel + 1);
                     extraInfos[index].ProcessText();
 
-                    // Fill width is 200 * HealthBarValue - 4. For example, 0.5 gives 96, and full
-                    // health gives 196, which matches the background inner width.
-                    healthBars[index].Size = new Vector2(200 * players[i].HealthBarValue - 4, healthBars[index].Size.Y);
+                    // Fill width is 200 * HealthBarValue - 4, never below 0. For example, 0.5 gives
+                    // 96, and full health gives 196, which matches the background inner width.
+                    healthBars[index].Size = new Vector2(Math.Max(0, 200 * players[i].HealthBarValue - 4), healthBars[index].Size.Y);
                 }
 
                 camera.SetTarget(textPosition);

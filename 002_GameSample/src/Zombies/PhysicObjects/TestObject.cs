@@ -40,10 +40,12 @@ namespace GameSample.Zombies.PhysicObjects
                 new MaterialProperties(0.2f, 0.7f, 0.6f));
             body.CollisionSkin = collision;
 
-            SetMass(1.0f);
+            Vector3 com = SetMass(1.0f);
 
-            // Placed 10 units up, unrotated, before the body is enabled.
+            // Placed 10 units up, unrotated, before the body is enabled; the skin is moved by the
+            // negative centre of mass so the body origin sits on it.
             body.MoveTo(Vector3.Up * 10.0f, Matrix.Identity);
+            collision.ApplyLocalTransform(new Transform(-com, Matrix.Identity));
             body.EnableBody();
         }
 
