@@ -355,13 +355,16 @@ namespace Tests
             data.StoreValue("level", 7);
             data.StoreValue("name", "tester");
             StorageModule storage = GameHost.Run(() => StorageModule.Get);
+            void Finish()
+            {
+                while (storage.IsWorking)
+                    System.Threading.Thread.Sleep(10);
+            }
 
             storage.SaveData(data, true);
-            while (storage.IsWorking)
-                System.Threading.Thread.Sleep(10);
+            Finish();
             storage.LoadData(true);
-            while (storage.IsWorking)
-                System.Threading.Thread.Sleep(10);
+            Finish();
 
             Assert.NotSame(data, storage.StorageData);
             Assert.Equal(7, storage.StorageData.GetIntValue("level", 0));
@@ -372,14 +375,11 @@ namespace Tests
                 Path.GetFileNameWithoutExtension(Environment.ProcessPath), "Saves", "common_data.sav");
             File.WriteAllText(file, "<Root><level>");
             storage.LoadData(true);
-            while (storage.IsWorking)
-                System.Threading.Thread.Sleep(10);
+            Finish();
             storage.SaveData(data, true);
-            while (storage.IsWorking)
-                System.Threading.Thread.Sleep(10);
+            Finish();
             storage.LoadData(true);
-            while (storage.IsWorking)
-                System.Threading.Thread.Sleep(10);
+            Finish();
             Assert.Equal(7, storage.StorageData.GetIntValue("level", 0));
         }
     }
