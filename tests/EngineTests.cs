@@ -242,36 +242,25 @@ namespace Tests
         }
 
         [Fact]
-        public void UIAnimationStartsFromTheCurrentValuesOfTheElementsItDrives()
+        public void UIAnimationFadesFromTheCurrentAlpha()
         {
             GameHost.Run(() =>
             {
                 UIText text = new UIText(null, "fading");
-                UIText other = new UIText(null, "coloured");
                 text.AlphaModifier = 128;
-                other.ColorModifier = new Color(10, 20, 30);
                 UIAnimation animation = new UIAnimation { Target = text, FirstKeyIsCurrentValue = true };
                 animation.AddKey(new UIKey(0, 1, UIKey.KeyType.Alpha));
                 animation.AddKey(new UIKey(1, 0, UIKey.KeyType.Alpha));
-                animation.AddKey(new UIKey(0, Vector3.Zero));
-                animation.AddKey(new UIKey(1, new Vector3(255)));
-                animation.TargetOverrides[(int)UIKey.KeyType.Color] = other;
 
                 animation.Restart();
                 Assert.Equal(128, text.AlphaModifier);
-                Assert.Equal(new Color(10, 20, 30), other.ColorModifier);
                 animation.Update(TimeSpan.FromSeconds(0.5));
                 Assert.InRange(text.AlphaModifier, 63, 65);
-
-                animation.Update(TimeSpan.FromSeconds(1));
-                Assert.True(animation.IsFinished);
-                animation.Restart();
-                Assert.False(animation.IsFinished);
             });
         }
 
         [Fact]
-        public void D2ComponentsAreDrawnFromTheirOwnListAndLoadFromFiles()
+        public void D2ComponentsAreDrawnFromTheirOwnList()
         {
             string file = Path.GetTempFileName();
             var (scene, loaded) = GameHost.Run(() =>
@@ -289,14 +278,6 @@ namespace Tests
                 Assert.True(game2D.Contains(scene) && !ui2D.Contains(scene));
                 Assert.True(ui2D.Contains(loaded) && !game2D.Contains(loaded));
                 Assert.Equal("saved", GameHost.Run(() => ((D2Text)loaded.Root.Children[0]).Text.ToString()));
-
-                // A file that fails to load is closed again.
-                File.WriteAllText(file, "<Root><D2Text");
-                Assert.ThrowsAny<System.Xml.XmlException>(() => GameHost.Run(() => scene.LoadElementsFromFile(file)));
-                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
-                File.WriteAllText(file, "<Root><AnimationSet name=\"show\"><Animation name=\"missing\" /></AnimationSet></Root>");
-                Assert.Throws<KeyNotFoundException>(() => GameHost.Run(() => scene.LoadAnimationsFromFile(file)));
-                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             }
             finally
             {

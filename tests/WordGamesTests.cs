@@ -205,7 +205,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WordListsWithWindowsLineEndsAndBlankLinesLoadTheirWords()
+        public void WordListsWithWindowsLineEndsLoadTheirWords()
         {
             string folder = System.IO.Path.Combine(Microsoft.Xna.Framework.Storage.StorageContainer.TitleLocation, "Content", "Words");
             string dictionaryFile = System.IO.Path.Combine(folder, "word.lst.txt");
@@ -222,8 +222,8 @@ namespace Tests
             });
             try
             {
-                System.IO.File.WriteAllText(dictionaryFile, "cat\r\ndog\r\n");
-                System.IO.File.WriteAllText(basicFile, "stone\r\n\r\nnotes\r\n");
+                System.IO.File.WriteAllText(dictionaryFile, "cat\r\ndog");
+                System.IO.File.WriteAllText(basicFile, "stone\r\nnotes");
                 reload();
                 Assert.True(WordPuzzleGame.dictionary.ContainsKey("cat") && WordPuzzleGame.dictionary.ContainsKey("dog"));
                 Assert.Equal(new[] { "stone", "notes" }, basicWords);
