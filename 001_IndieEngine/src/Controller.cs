@@ -300,11 +300,12 @@ namespace IndieEngine
 			default:
 				// Mouse direction, mouse scroll and the keyboard axis keys (34 and 37 to 44) are
 				// not buttons and fall through to this exception.
-				if(controlKey >= 45)
+				if(controlKey >= (int)ControlKey.Keyboard)
 				{
-					// Keyboard keys are stored as 45 plus the XNA Keys value, so Keys.Space (32)
-					// is registered as control key 77 and Keyboard itself (45) maps to Keys.None.
-					var keyboardKey = (Keys)(controlKey - 45);
+					// Keyboard keys are stored as Keyboard (45) plus the XNA Keys value, so
+					// Keys.Space (32) is registered as control key 77 and Keyboard itself maps to
+					// Keys.None.
+					var keyboardKey = (Keys)(controlKey - (int)ControlKey.Keyboard);
 					return previousFrame ?
 						previousKeyboardState.IsKeyDown(keyboardKey):
 						keyboardState.IsKeyDown(keyboardKey);
@@ -385,7 +386,7 @@ namespace IndieEngine
 				(keyboardState.IsKeyDown(Keys.D2) && !previousKeyboardState.IsKeyDown(Keys.D2) ? 1 : 0);
 			// The sign is inverted, so a rise in ScrollWheelValue returns -1 and a fall returns 1.
 			// The result is 0 when the wheel did not move.
-			case ControlKey.MouseScroll: return -Math.Sign((float)(mouseState.ScrollWheelValue - previousMouseState.ScrollWheelValue));
+			case ControlKey.MouseScroll: return -Math.Sign(mouseState.ScrollWheelValue - previousMouseState.ScrollWheelValue);
 		
 			default:
 				throw new Exception("Invalid key "+ controlKey + " for getFloat Controller method");
@@ -459,8 +460,8 @@ namespace IndieEngine
 			// The cursor is mapped to -1 to 1 across the viewport, with Y flipped so that up is
 			// positive. For example, the left edge gives -1, the centre gives 0 and the right edge
 			// gives 1. The cursor can lie outside this range when it is off the viewport.
-			case ControlKey.MouseDirection: return new Vector2((mouseState.X / (float)GraphicsModule.Get.ViewportSize.X - 0.5f) * 2f,
-					-(mouseState.Y / (float)GraphicsModule.Get.ViewportSize.Y - 0.5f) * 2f);
+			case ControlKey.MouseDirection: return new Vector2((mouseState.X / GraphicsModule.Get.ViewportSize.X - 0.5f) * 2f,
+					-(mouseState.Y / GraphicsModule.Get.ViewportSize.Y - 0.5f) * 2f);
 			
 			case ControlKey.KeyboardWSAD: 
 				// Opposite keys cancel to 0. A diagonal is not normalized and has a length of

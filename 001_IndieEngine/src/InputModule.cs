@@ -49,7 +49,7 @@ namespace IndieEngine
         /// The four pads come first and the keyboard last, at index 4. GetJoiningController scans
         /// them in this order.
         /// </summary>
-        private Controller[] controllers = new Controller[5];
+        private Controller[] controllers = new Controller[(int)Controller.ControllerType.NumControllerTypes];
         public InputModule()
         {
             // Set first, because the PC branch below writes through Get.
@@ -62,15 +62,15 @@ namespace IndieEngine
 
             {
                 Controller.DeclareGameAction(JoinGameActionID);
-                Controller.AddControlEntry((int)JoinGameActionID, 77);
-                Controller.AddControlEntry((int)JoinGameActionID, 0);
-                // Code 12 is bound to both join and pause, so that one input fires both actions.
-                Controller.AddControlEntry((int)JoinGameActionID, 12);
+                Controller.AddControlEntry(JoinGameActionID, (int)Controller.ControlKey.Keyboard + (int)Keys.Space);
+                Controller.AddControlEntry(JoinGameActionID, (int)Controller.ControlKey.PadA);
+                // PadStart is bound to both join and pause, so that one input fires both actions.
+                Controller.AddControlEntry(JoinGameActionID, (int)Controller.ControlKey.PadStart);
             }
             {
                 Controller.DeclareGameAction(PauseGameActionID);
-                Controller.AddControlEntry((int)PauseGameActionID, 72);
-                Controller.AddControlEntry((int)PauseGameActionID, 12);
+                Controller.AddControlEntry(PauseGameActionID, (int)Controller.ControlKey.Keyboard + (int)Keys.Escape);
+                Controller.AddControlEntry(PauseGameActionID, (int)Controller.ControlKey.PadStart);
             }
             // On PC the keyboard is the default main controller. Elsewhere MainController stays
             // null until it is assigned.

@@ -5,6 +5,7 @@ using IndieEngine.Components.D2;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
 using IndieEngine;
 namespace IndieEngine.Components{
     /// <summary>
@@ -107,24 +108,24 @@ namespace IndieEngine.Components{
         public static void LoadContent()
         {
             Controller.DeclareGameAction((int)MenuGameActionID.MoveX);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveX, 38);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveX, 40);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveX, 30);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveX, 26);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveX, (int)Controller.ControlKey.KeyboardAD);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveX, (int)Controller.ControlKey.KeyboardArrowsLeftRight);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveX, (int)Controller.ControlKey.PadDirectionalAxisX);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveX, (int)Controller.ControlKey.PadLeftStickAxisX);
 
             Controller.DeclareGameAction((int)MenuGameActionID.MoveY);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveY, 39);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveY, 31);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveY, 27);
-            Controller.AddControlEntry((int)MenuGameActionID.MoveY, 41);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveY, (int)Controller.ControlKey.KeyboardWS);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveY, (int)Controller.ControlKey.PadDirectionalAxisY);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveY, (int)Controller.ControlKey.PadLeftStickAxisY);
+            Controller.AddControlEntry((int)MenuGameActionID.MoveY, (int)Controller.ControlKey.KeyboardArrowsUpDown);
 
             Controller.DeclareGameAction((int)MenuGameActionID.Accept);
-            Controller.AddControlEntry((int)MenuGameActionID.Accept, 77);
-            Controller.AddControlEntry((int)MenuGameActionID.Accept, 0);
+            Controller.AddControlEntry((int)MenuGameActionID.Accept, (int)Controller.ControlKey.Keyboard + (int)Keys.Space);
+            Controller.AddControlEntry((int)MenuGameActionID.Accept, (int)Controller.ControlKey.PadA);
 
             Controller.DeclareGameAction((int)MenuGameActionID.Back);
-            Controller.AddControlEntry((int)MenuGameActionID.Back, 72);
-            Controller.AddControlEntry((int)MenuGameActionID.Back, 1);
+            Controller.AddControlEntry((int)MenuGameActionID.Back, (int)Controller.ControlKey.Keyboard + (int)Keys.Escape);
+            Controller.AddControlEntry((int)MenuGameActionID.Back, (int)Controller.ControlKey.PadB);
         }
 
 
