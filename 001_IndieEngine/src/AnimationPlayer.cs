@@ -198,7 +198,7 @@ namespace IndieEngine
 
             // A range whose keyframes all share one time cannot advance or wrap, so the bind pose
             // is shown instead.
-            if (length == new TimeSpan(0))
+            if (length == TimeSpan.Zero)
             {
                 skinningDataValue.BindPose.CopyTo(boneTransforms, 0);
                 return;
@@ -210,7 +210,7 @@ namespace IndieEngine
                 time += currentTimeValue;
 
                 // if end of clip reached, loop or stop
-                while (time >= keyframes[subanimationEnd-1].Time && length > new TimeSpan(0))
+                while (time >= keyframes[subanimationEnd-1].Time && length > TimeSpan.Zero)
                 {
                     if (looped)
                         time -= length;

@@ -72,13 +72,13 @@ namespace IndieEngine
             {
                 if (from - to < PI)
                 {
-                    return (float)Math.Max(from - distance, to);
+                    return Math.Max(from - distance, to);
                 }
                 else
                 {
                     if (from + distance >= 2 * PI)
                     {
-                        return (float)Math.Min(from + distance - 2 * PI, to);
+                        return Math.Min(from + distance - 2 * PI, to);
                     }
                     else
                     {
@@ -90,13 +90,13 @@ namespace IndieEngine
             {
                 if (to - from < PI)
                 {
-                    return (float)Math.Min(from + distance, to);
+                    return Math.Min(from + distance, to);
                 }
                 else
                 {
                    if (from - distance < 0)
                    {
-                       return (float)Math.Max(from - distance + 2 * PI, to);
+                       return Math.Max(from - distance + 2 * PI, to);
                    }
                    else
                    {
@@ -179,7 +179,7 @@ namespace IndieEngine
             }
         }
 
-        public static double CurrentTimeMiliseconds()
+        public static double CurrentTimeMilliseconds()
         {
             return (System.Diagnostics.Stopwatch.GetTimestamp() / (double)System.Diagnostics.Stopwatch.Frequency) * 1000;
         }

@@ -116,7 +116,7 @@ namespace IndieEngine
                 {
                     foundCount++;
                     if (foundCount == index)
-                        return (T)(object)components[i];
+                        return (T)components[i];
                 }
             }
             return null;

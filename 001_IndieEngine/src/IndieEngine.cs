@@ -745,8 +745,6 @@ namespace IndieEngine
 			// buffer.
 			int shadowMapWidthHeight = 2048;
 
-			PresentationParameters pp = GraphicsDevice.PresentationParameters;
-
 			shadowMapRenderTarget = new RenderTarget2D(GraphicsDevice, shadowMapWidthHeight,
 				shadowMapWidthHeight, false, SurfaceFormat.Single, DepthFormat.Depth24);
 			
@@ -878,7 +876,7 @@ namespace IndieEngine
 				distortionComponent.BeginDraw();
 			}
 
-			distortionComponent.ManualDraw((float)timeSpan.TotalSecondsF(), usingBloom);
+			distortionComponent.ManualDraw(timeSpan.TotalSecondsF(), usingBloom);
 
 
 

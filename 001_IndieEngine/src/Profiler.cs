@@ -42,7 +42,7 @@ namespace IndieEngine
         Dictionary<int, double> results = new Dictionary<int, double>();
         Dictionary<string, int> nameToID = new Dictionary<string, int>();
         Dictionary<int, string> idToName = new Dictionary<int, string>();
-        public static Profiler[] profilers = new Profiler[3];
+        public static Profiler[] profilers = new Profiler[NumProfilers];
         static double frameStartedTime;
         static Stopwatch stopwatch;
         int stackSize;
@@ -195,7 +195,7 @@ namespace IndieEngine
             double totalTimeMilliseconds = 0;
             foreach (double duration in results.Values)
             {
-                totalTimeMilliseconds += (double)duration * 1000 / Stopwatch.Frequency;
+                totalTimeMilliseconds += duration * 1000 / Stopwatch.Frequency;
             }
 
             return totalTimeMilliseconds;

@@ -42,7 +42,7 @@ namespace IndieEngine.Components{
         /// constructor. Non-UI components with an owner register as game drawables in the
         /// constructor instead.
         /// </summary>
-        private bool AddedToGraphicsModule = false;
+        private bool addedToGraphicsModule = false;
 
         /// <summary>
         /// Get or Set wether this element is hidden
@@ -146,10 +146,10 @@ namespace IndieEngine.Components{
         {
             base.PreUpdate();
 
-            if (isUIComponent && !AddedToGraphicsModule)
+            if (isUIComponent && !addedToGraphicsModule)
             {
                 GraphicsModule.Get.AddDrawableUI2D(this);
-                AddedToGraphicsModule = true;
+                addedToGraphicsModule = true;
 
             }
 

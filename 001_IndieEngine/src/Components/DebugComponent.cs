@@ -19,10 +19,10 @@ namespace IndieEngine.Components
         private D2Text values;
         private D2Text cameraParameters;
         private D2Text developmentText;
-        private D2Text[] profilerCaptions = new D2Text[3];
-        private D2Image[] profilerMaxImages = new D2Image[3];
-        private D2Image[] profilerUsageImages = new D2Image[3];
-        private D2Group[] profilerGroups = new D2Group[3];
+        private D2Text[] profilerCaptions = new D2Text[Profiler.NumProfilers];
+        private D2Image[] profilerMaxImages = new D2Image[Profiler.NumProfilers];
+        private D2Image[] profilerUsageImages = new D2Image[Profiler.NumProfilers];
+        private D2Group[] profilerGroups = new D2Group[Profiler.NumProfilers];
         private double previousUpdateTime;
         private double previousDrawTime;
         private double drawTime;
@@ -33,7 +33,7 @@ namespace IndieEngine.Components
         /// </summary>
         private static DebugComponent instance;
         private bool drawD2Groups;
-        private bool[] profilerHidden = new bool[3];
+        private bool[] profilerHidden = new bool[Profiler.NumProfilers];
 
         public static DebugComponent Get
         {
@@ -146,7 +146,7 @@ namespace IndieEngine.Components
 
             // The interval is measured on every call, even on frames that skip the rebuild below,
             // so it always covers exactly one update.
-            double currentUpdateTime = CommonTools.CurrentTimeMiliseconds();
+            double currentUpdateTime = CommonTools.CurrentTimeMilliseconds();
             double timeSincePreviousUpdate = currentUpdateTime - previousUpdateTime;
             previousUpdateTime = currentUpdateTime;
 
@@ -326,7 +326,7 @@ namespace IndieEngine.Components
 
             base.Draw(screenOffset);
 
-            double currentDrawTime = CommonTools.CurrentTimeMiliseconds();
+            double currentDrawTime = CommonTools.CurrentTimeMilliseconds();
             drawTime = currentDrawTime - previousDrawTime;
             previousDrawTime = currentDrawTime;
             // Draw intervals are in milliseconds, and the window works in seconds.

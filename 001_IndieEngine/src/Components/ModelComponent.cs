@@ -553,17 +553,17 @@ namespace IndieEngine.Components
                 // All three players start on the first 40 ms of the clip, which is one frame at 25
                 // frames per second.
                 animationPlayer.StartClip(clip,
-                    animationPlayer.findStartKeyframe(clip, new TimeSpan(0, 0, 0, 0, 0 * 40)),
-                    animationPlayer.findEndKeyframe(clip, new TimeSpan(0, 0, 0, 0, 40)),
+                    animationPlayer.findStartKeyframe(clip, frameToTimeSpan(0)),
+                    animationPlayer.findEndKeyframe(clip, frameToTimeSpan(1)),
                     false);
 
                 blendAnimationPlayer.StartClip(clip,
-                    animationPlayer.findStartKeyframe(clip, new TimeSpan(0, 0, 0, 0, 0 * 40)),
-                    animationPlayer.findEndKeyframe(clip, new TimeSpan(0, 0, 0, 0, 40)),
+                    animationPlayer.findStartKeyframe(clip, frameToTimeSpan(0)),
+                    animationPlayer.findEndKeyframe(clip, frameToTimeSpan(1)),
                     false);
                 copyPoseAnimationPlayer.StartClip(clip,
-                    animationPlayer.findStartKeyframe(clip, new TimeSpan(0, 0, 0, 0, 0 * 40)),
-                    animationPlayer.findEndKeyframe(clip, new TimeSpan(0, 0, 0, 0, 40)),
+                    animationPlayer.findStartKeyframe(clip, frameToTimeSpan(0)),
+                    animationPlayer.findEndKeyframe(clip, frameToTimeSpan(1)),
                     false);
                 setModel(model);
             }
@@ -620,12 +620,12 @@ namespace IndieEngine.Components
             // A 1 ms step makes the player calculate the first pose of the range.
             copyPoseAnimationPlayer.Update(new TimeSpan(0, 0, 0, 0, 1), true, Matrix.Identity);
             Matrix[] transforms = copyPoseAnimationPlayer.GetSkinTransforms();
-            bool[] notMoved = copyPoseAnimationPlayer.WasBoneTransformed();
+            bool[] moved = copyPoseAnimationPlayer.WasBoneTransformed();
             for (int i = 0; i < transforms.Length; i++)
             {
                 // Only bones that the clip actually moved are overwritten, so the other bones keep
                 // their current pose.
-                if (notMoved[i])
+                if (moved[i])
                     bonesAnimations[i] = transforms[i];
             }
         }
@@ -670,11 +670,11 @@ namespace IndieEngine.Components
             if (animationPlayer != null)
             {
                 Matrix[] transforms = animationPlayer.GetSkinTransforms();
-                bool[] notMoved = animationPlayer.WasBoneTransformed();
+                bool[] moved = animationPlayer.WasBoneTransformed();
                 if (doBlending)
                 {
-                    Matrix[] BlendTransforms = blendAnimationPlayer.GetSkinTransforms();
-                    bool[] blendNotMoved = blendAnimationPlayer.WasBoneTransformed();
+                    Matrix[] blendTransforms = blendAnimationPlayer.GetSkinTransforms();
+                    bool[] blendMoved = blendAnimationPlayer.WasBoneTransformed();
                     // Goes from 0 to 1 over blendTime; for example, 0.1 s into a 0.4 s blend it is
                     // 0.25.
                     float blend = blendDone / blendTime;
@@ -682,14 +682,14 @@ namespace IndieEngine.Components
                     {
                         // A bone moved by only one of the players takes that player's transform
                         // fully, and bones moved by neither keep their last value.
-                        if (notMoved[i] || blendNotMoved[i])
+                        if (moved[i] || blendMoved[i])
                         {
                             float boneBlend = blend;
-                            if (!notMoved[i])
+                            if (!moved[i])
                                 boneBlend = 1;
-                            if (!blendNotMoved[i])
+                            if (!blendMoved[i])
                                 boneBlend = 0;
-                            bonesAnimations[i] = Matrix.Lerp(transforms[i], BlendTransforms[i], boneBlend);
+                            bonesAnimations[i] = Matrix.Lerp(transforms[i], blendTransforms[i], boneBlend);
                         }
                     }
                     // Clears the moved flags so the next frame only reports bones transformed

@@ -17,7 +17,7 @@ namespace IndieEngine.Components
             : base(owner)
         {
             // Scale defaults to one; position and rotation stay zero.
-            scale = new Vector3(1, 1, 1);
+            scale = Vector3.One;
         }
 
         public PosRotScaleComponent(GameObject owner, Vector3 position, Vector3 rotation, Vector3 scale)

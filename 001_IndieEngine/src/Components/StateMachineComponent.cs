@@ -24,7 +24,7 @@ namespace IndieEngine.Components
         /// Keyed by threshold time. Each distinct time fires once per stay in a state, and two
         /// calls with equal times share one flag.
         /// </summary>
-        Dictionary<float,bool> WasAfterTriggered = new Dictionary<float,bool>(10);
+        Dictionary<float,bool> wasAfterTriggered = new Dictionary<float,bool>(10);
         public class State
         {
             protected StateMachineComponent machine;
@@ -56,9 +56,9 @@ namespace IndieEngine.Components
             public virtual void ProcessAction(string action) { }
             protected bool AfterOnce(float time)
             {
-                if (machine.TimeInActiveState >= time && !machine.WasAfterTriggered.ContainsKey(time))
+                if (machine.TimeInActiveState >= time && !machine.wasAfterTriggered.ContainsKey(time))
                 {
-                    machine.WasAfterTriggered[time] = true;
+                    machine.wasAfterTriggered[time] = true;
                     return true;
                 }
                 return false;
@@ -91,7 +91,7 @@ namespace IndieEngine.Components
                 else states[nextIndex].OnEnter(null);
                 // Timers and the AfterOnce record restart for the entered state.
                 timeInActiveState = 0;
-                WasAfterTriggered.Clear();
+                wasAfterTriggered.Clear();
             }
             if(activeStateIndex == -1)
             {

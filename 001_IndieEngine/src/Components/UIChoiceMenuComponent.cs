@@ -20,16 +20,16 @@ namespace IndieEngine.Components
 
         protected List<D2Group> options = new List<D2Group>();
 
-        Texture2D optionBackgroud = null;
+        Texture2D optionBackground = null;
 
         List<String> tooltipTexts = new List<string>();
 
         D2Text tooltip = null;
 
-        public UIChoiceMenuComponent(GameObject owner, Texture2D optionBackgroud)
+        public UIChoiceMenuComponent(GameObject owner, Texture2D optionBackground)
             : base(owner)
         {
-            this.optionBackgroud = optionBackgroud;
+            this.optionBackground = optionBackground;
 
 
 
@@ -67,10 +67,10 @@ namespace IndieEngine.Components
             group.AlignToCenter();
             tooltipTexts.Add(tooltipText);
 
-            if (optionBackgroud != null)
+            if (optionBackground != null)
             {
                 //image for the button
-                D2Image image = new D2Image(group, optionBackgroud);
+                D2Image image = new D2Image(group, optionBackground);
                 image.Scale = 0.7f;
                 image.AlignToCenter();
             }

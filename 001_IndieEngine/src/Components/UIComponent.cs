@@ -30,7 +30,7 @@ namespace IndieEngine.Components
 
         bool willBeHidden;
 
-        Dictionary<string, List<UIAnimation>> AnimationSets = new Dictionary<string, List<UIAnimation>>();
+        Dictionary<string, List<UIAnimation>> animationSets = new Dictionary<string, List<UIAnimation>>();
 
         public UIComponent(GameObject owner)
             : base(owner)
@@ -75,16 +75,16 @@ namespace IndieEngine.Components
 
         public void AddAnimationToSet(UIAnimation animation, string animationSetName)
         {
-            if (!AnimationSets.ContainsKey(animationSetName))
-                AnimationSets.Add(animationSetName, new List<UIAnimation>());
+            if (!animationSets.ContainsKey(animationSetName))
+                animationSets.Add(animationSetName, new List<UIAnimation>());
 
-            AnimationSets[animationSetName].Add(animation);
+            animationSets[animationSetName].Add(animation);
         }
 
         public void PlayAnimationSet(string name)
         {
             // An unknown set name throws KeyNotFoundException.
-            foreach (UIAnimation animation in AnimationSets[name])
+            foreach (UIAnimation animation in animationSets[name])
             {
                 animationsToBePlayed.Add(animation);
             }

@@ -280,7 +280,7 @@ namespace IndieEngine.Components.D2
                 finalPosition.X += (parentSize.X - Size.X * finalScale) / 2.0f;
             // Under a flipped parent, Left alignment moves to the right edge, and Right stays on
             // the left.
-            if ((horizontalAlignment == HorizontalAlignmentType.Right && !parentFlip) || (horizontalAlignment == HorizontalAlignmentType.Left && parentFlip != false))
+            if ((horizontalAlignment == HorizontalAlignmentType.Right && !parentFlip) || (horizontalAlignment == HorizontalAlignmentType.Left && parentFlip))
                 finalPosition.X += (parentSize.X - Size.X * finalScale);
 
             if (verticalAlignment == VerticalAlignmentType.Center)
@@ -323,7 +323,7 @@ namespace IndieEngine.Components.D2
             positionDrawValue = GetFinalPosition();
             Color c = GetFinalColor();
             // Converts to premultiplied alpha: RGB scaled by alpha, with alpha kept.
-            colorDrawValue = new Color((int)c.R, (int)c.G, (int)c.B) * (c.A / 255f);
+            colorDrawValue = new Color(c.R, c.G, c.B) * (c.A / 255f);
             sizeDrawValue = Size;
             isHiddenDrawValue = isHidden;
             rotationDrawValue = GetFinalRotation() * (isFlippedDrawValue ? -1 : 1);

@@ -21,12 +21,13 @@ namespace IndieEngine.Components.UI
             SinusoidPI,
         }
 
+        const int NumKeyTypes = (int)UIKey.KeyType.NumKeyTypes;
+
         /// <summary>
-        /// Indexed by (int)UIKey.KeyType, so that enum must have exactly these four values from 0
-        /// to 3.
+        /// Indexed by (int)UIKey.KeyType.
         /// </summary>
-        List<UIKey>[] keys = new List<UIKey>[4]; // One for each keytype
-        InterpolationType[] interpolationTypes = new InterpolationType[4]; // One for each keytype
+        List<UIKey>[] keys = new List<UIKey>[NumKeyTypes];
+        InterpolationType[] interpolationTypes = new InterpolationType[NumKeyTypes];
 
         float time;
         bool isFinished;
@@ -39,7 +40,7 @@ namespace IndieEngine.Components.UI
         /// <summary>
         /// A channel with an override here drives that element instead of Target.
         /// </summary>
-        UIElement[] targetOverrides = new UIElement[4];
+        UIElement[] targetOverrides = new UIElement[NumKeyTypes];
         public UIElement[] TargetOverrides { get { return targetOverrides; } }
 
 
@@ -48,7 +49,7 @@ namespace IndieEngine.Components.UI
 
         float totalTime;
 
-        int[] currentKeysIndices = new int[4];
+        int[] currentKeysIndices = new int[NumKeyTypes];
 
         bool firstKeyIsCurrentValue;
         public bool FirstKeyIsCurrentValue { get { return firstKeyIsCurrentValue; } set { firstKeyIsCurrentValue = value; } }
@@ -140,7 +141,7 @@ namespace IndieEngine.Components.UI
         {
             System.Diagnostics.Trace.Assert(Target != null);
 
-            for (int k = 0; k < 4; k++)
+            for (int k = 0; k < NumKeyTypes; k++)
             {
                 if (keys[k].Count == 0)
                     continue;
@@ -185,7 +186,7 @@ namespace IndieEngine.Components.UI
 
         private void Apply()
         {
-            for (int keyType = 0; keyType < 4; keyType++)
+            for (int keyType = 0; keyType < NumKeyTypes; keyType++)
             {
                 List<UIKey> list = keys[keyType];
 
