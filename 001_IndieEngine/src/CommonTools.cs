@@ -112,12 +112,12 @@ namespace IndieEngine
         /// </summary>
         public static Vector3 HSVtoRGB(float hue, float saturation, float value)
         {
-            Vector3 ret = Vector3.Zero;
             if (saturation == 0)
             {
-                ret = new Vector3(value);
-                return ret;
+                return new Vector3(value);
             }
+
+            Vector3 ret = Vector3.Zero;
 
             hue = hue % 360 / 60;
             int i = (int)Math.Floor(hue);

@@ -27,8 +27,7 @@ namespace IndieEngine
         /// </summary>
         public void StoreValue(string parameterName, string value)
         {
-            KeyValuePair<string, string> keyValuePair = new KeyValuePair<string, string>(parameterName, value);
-            entries.Add(keyValuePair);
+            entries.Add(new KeyValuePair<string, string>(parameterName, value));
         }
 
         public void StoreValue(string parameterName, int value)
@@ -102,8 +101,7 @@ namespace IndieEngine
             // Unparsable text falls back to the default instead of throwing.
             try
             {
-                int intValue = int.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
-                return intValue;
+                return int.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -130,8 +128,7 @@ namespace IndieEngine
 
             try
             {
-                float floatValue = float.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
-                return floatValue;
+                return float.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -150,8 +147,7 @@ namespace IndieEngine
 
             try
             {
-                double doubleValue = double.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
-                return doubleValue;
+                return double.Parse(stringValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {

@@ -265,7 +265,7 @@ namespace IndieEngine.Components.D2
             {
                 parentPosition = Vector2.Zero;
                 Viewport viewport = GraphicsModule.Get.GraphicsDevice.Viewport;
-                parentSize = new Vector2(viewport.Width, GraphicsModule.Get.GraphicsDevice.Viewport.Height);
+                parentSize = new Vector2(viewport.Width, viewport.Height);
                 parentScale = 1;
                 parentRotation = 0;
                 parentRotationPivot = Vector2.Zero;

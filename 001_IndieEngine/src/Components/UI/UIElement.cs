@@ -207,7 +207,7 @@ namespace IndieEngine.Components.UI
                 parentPosition = Vector2.Zero;
                 Viewport viewport = GraphicsModule.Get.GraphicsDevice.Viewport;
                 // With no parent the full viewport is the reference box, not the Size fallback.
-                parentSize = new Vector2(viewport.Width, GraphicsModule.Get.GraphicsDevice.Viewport.Height);
+                parentSize = new Vector2(viewport.Width, viewport.Height);
                 parentScale = 1;
             }
 
