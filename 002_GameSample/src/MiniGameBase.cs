@@ -111,7 +111,8 @@ namespace GameSample
         }
 
         /// <summary>
-        /// Shows introductionText until any player presses input 10, then switches to nextState.
+        /// Shows introductionText until any player presses the main action, then switches to
+        /// nextState.
         /// nextState has to be set before that press, because Update reads its type.
         /// </summary>
         public class IntroductionState : StateMachineComponent.State
@@ -153,9 +154,9 @@ namespace GameSample
 
                 foreach (Controller controller in TheGame.Get.Players)
                 {
-                    if (controller.getBool(10, true))
+                    if (controller.getBool((int)TheGame.Actions.MainAction, true))
                     {
-                        // Only the type of nextState is passed, so Switch selects the state by
+                        // Only the type of nextState is passed, so Shift selects the state by
                         // type and not by this particular instance.
                         Shift(nextState.GetType());
                     }
@@ -251,7 +252,7 @@ namespace GameSample
                         gameFinishedComponentShown = true;
                     }
 
-                    if (InputModule.Get.MainController.getBool(113732, true))
+                    if (InputModule.Get.MainController.getBool((int)UIMenuComponent.MenuGameActionID.Accept, true))
                     {
                         // Locks the main controller so this same press is not read again by
                         // whatever NewGame loads.
@@ -264,7 +265,7 @@ namespace GameSample
                     }
 
 
-                    if (InputModule.Get.MainController.getBool(113733, true))
+                    if (InputModule.Get.MainController.getBool((int)UIMenuComponent.MenuGameActionID.Back, true))
                     {
                         TheGame.Get.Clear(TheGame.Get.initializeMenu);
                     }

@@ -9,6 +9,7 @@ using SynapseGaming.LightingSystem.Culling;
 using SynapseGaming.LightingSystem.Rendering;
 using SynapseGaming.LightingSystem.Shadows;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using SynapseGaming.LightingSystem.Lights;
 using SynapseGaming.LightingSystem.Core;
 
@@ -23,10 +24,6 @@ namespace GameSample
     {
         enum Actions
         {
-            /// <summary>
-            /// Values start at 401 so that subtracting 401 gives the button index 0..3 that is
-            /// registered for each action in LoadContent.
-            /// </summary>
             GuessA = 401,
             GuessB,
             GuessX,
@@ -96,19 +93,18 @@ namespace GameSample
             environment = TheGame.Get.Content.Load<SceneEnvironment>("Level/Memory_environment");
             lightRig = TheGame.Get.Content.Load<LightRig>("Level/Memory_Light_Rig");
             Controller.DeclareGameAction((int)Actions.GuessA);
-            // Each action is bound to two controls: the button index worked out from the enum
-            // value, and a keyboard key (45 + Keys): A, M, X and Q.
-            Controller.AddControlEntry((int)Actions.GuessA, (int)Actions.GuessA - 401);
-            Controller.AddControlEntry((int)Actions.GuessA, 110);
+            // Each action is bound to two controls: a pad button and a keyboard key (A, M, X and Q).
+            Controller.AddControlEntry((int)Actions.GuessA, (int)Controller.ControlKey.PadA);
+            Controller.AddControlEntry((int)Actions.GuessA, (int)Controller.ControlKey.Keyboard + (int)Keys.A);
             Controller.DeclareGameAction((int)Actions.GuessB);
-            Controller.AddControlEntry((int)Actions.GuessB, (int)Actions.GuessB - 401);
-            Controller.AddControlEntry((int)Actions.GuessB, 122);
+            Controller.AddControlEntry((int)Actions.GuessB, (int)Controller.ControlKey.PadB);
+            Controller.AddControlEntry((int)Actions.GuessB, (int)Controller.ControlKey.Keyboard + (int)Keys.M);
             Controller.DeclareGameAction((int)Actions.GuessX);
-            Controller.AddControlEntry((int)Actions.GuessX, (int)Actions.GuessX - 401);
-            Controller.AddControlEntry((int)Actions.GuessX, 133);
+            Controller.AddControlEntry((int)Actions.GuessX, (int)Controller.ControlKey.PadX);
+            Controller.AddControlEntry((int)Actions.GuessX, (int)Controller.ControlKey.Keyboard + (int)Keys.X);
             Controller.DeclareGameAction((int)Actions.GuessY);
-            Controller.AddControlEntry((int)Actions.GuessY, (int)Actions.GuessY - 401);
-            Controller.AddControlEntry((int)Actions.GuessY, 126);
+            Controller.AddControlEntry((int)Actions.GuessY, (int)Controller.ControlKey.PadY);
+            Controller.AddControlEntry((int)Actions.GuessY, (int)Controller.ControlKey.Keyboard + (int)Keys.Q);
         }
 
         public SequenceGame()
@@ -504,9 +500,9 @@ namespace GameSample
                     gameFinished = true;
                 }
 
-                // Control 127 skips straight to the end of the game screen with the scores as they
+                // The R key skips straight to the end of the game screen with the scores as they
                 // stand.
-                if (InputModule.Get.MainController.getBoolByControlKey(127))
+                if (InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Keys.R))
                 {
                     currentRound = NumRounds - 1;
                     gameFinishedTime = 0f;

@@ -82,11 +82,11 @@ namespace GameSample
 
         private class MenuStateMachineComponent : StateMachineComponent
         {
-            private const int AcceptCommand = 10;
-            private const int BackCommand = 113733;
-            private const int StartCommand = 113732;
+            private const int AcceptCommand = (int)TheGame.Actions.MainAction;
+            private const int BackCommand = (int)UIMenuComponent.MenuGameActionID.Back;
+            private const int StartCommand = (int)UIMenuComponent.MenuGameActionID.Accept;
             private const int UnlockCommand = 15;
-            private const int PauseCommand = 736552;
+            private const int PauseCommand = InputModule.PauseGameActionID;
 
             private UIComponent grayBG;
 
@@ -365,7 +365,7 @@ namespace GameSample
                     {
                         // The player index is parsed out of the action name, for example
                         // "controller_left_1" gives 1.
-                        int playerIndex = (int)CommonTools.ParseInt(action);
+                        int playerIndex = CommonTools.ParseInt(action);
                         joinedControllers.Remove(playerSetupMenus[playerIndex].Controller);
                         // If player one leaves, the whole setup is abandoned: the list is cleared,
                         // both panels are disabled, and the menu returns to the main menu.

@@ -106,7 +106,7 @@ namespace GameSample
             base.Update(timeSpan);
             // A change of -1 or +1 moves the volume by 10%. The limits on the range come from the
             // volume property, not from this code.
-            int change = InputModule.Get.MainController.GetAxisChange(113730);
+            int change = InputModule.Get.MainController.GetAxisChange((int)MenuGameActionID.MoveX);
             if (change != 0)
             {
                 if (selectedItem == 0)

@@ -69,9 +69,9 @@ namespace GameSample
             AddToTraversionList(femaleImage);
             femaleImage.SelectedAnimation = D2AnimationFactory.CreateBouncingSelectedAnimation();
             femaleImage.DeselectedAnimation = D2AnimationFactory.CreateBouncingDeselectedAnimation();
-            // 113732 is the same key code the male image uses, so whichever image is selected when
+            // Accept is the same action the male image uses, so whichever image is selected when
             // it is pressed decides the action.
-            femaleImage.AddOnKeyPressedAction(113732, "female");
+            femaleImage.AddOnKeyPressedAction((int)MenuGameActionID.Accept, "female");
             femaleImage.IsHidden = true;
 
             maleImage = new D2Image(group, maleTexture);
@@ -80,7 +80,7 @@ namespace GameSample
             AddToTraversionList(maleImage);
             maleImage.SelectedAnimation = D2AnimationFactory.CreateBouncingSelectedAnimation();
             maleImage.DeselectedAnimation = D2AnimationFactory.CreateBouncingDeselectedAnimation();
-            maleImage.AddOnKeyPressedAction(113732, "male");
+            maleImage.AddOnKeyPressedAction((int)MenuGameActionID.Accept, "male");
             maleImage.IsHidden = true;
 
             tickImage = new D2Image(group, tick);
@@ -97,7 +97,7 @@ namespace GameSample
         protected override void ProcessAction (string action)
         {
             // Picking a figure locks this slot's input and switches it to the Ready state; Update
-            // re-enables it on key 113733.
+            // re-enables it on Back.
             if (action.Equals("male") ||
                 action.Equals("female"))
             {
@@ -170,9 +170,9 @@ namespace GameSample
         public override void Update(TimeSpan timeSpan)
         {
             base.Update(timeSpan);
-            // Key 113733 undoes Ready. Without gender selection there is no choice to return to,
+            // Back undoes Ready. Without gender selection there is no choice to return to,
             // so it leaves the slot entirely via menu_back.
-            if (Controller != null && Controller.getBool(113733, true) )
+            if (Controller != null && Controller.getBool((int)MenuGameActionID.Back, true) )
             {
                 this.ControlEnabled = true;
                 ready.IsHidden = true;

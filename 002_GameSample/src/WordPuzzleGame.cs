@@ -149,19 +149,19 @@ namespace GameSample
             }
 
             Controller.DeclareGameAction((int)Actions.BrowseLetters);
-            Controller.AddControlEntry((int)Actions.BrowseLetters, 28);
-            Controller.AddControlEntry((int)Actions.BrowseLetters, 33);
-            Controller.AddControlEntry((int)Actions.BrowseLetters, 32);
-            Controller.AddControlEntry((int)Actions.BrowseLetters, 38);
+            Controller.AddControlEntry((int)Actions.BrowseLetters, (int)Controller.ControlKey.PadRightStickAxisX);
+            Controller.AddControlEntry((int)Actions.BrowseLetters, (int)Controller.ControlKey.PadTriggersAxis);
+            Controller.AddControlEntry((int)Actions.BrowseLetters, (int)Controller.ControlKey.PadBumpersAxis);
+            Controller.AddControlEntry((int)Actions.BrowseLetters, (int)Controller.ControlKey.KeyboardAD);
             Controller.DeclareGameAction((int)Actions.RemoveLetter);
-            Controller.AddControlEntry((int)Actions.RemoveLetter, 1);
-            Controller.AddControlEntry((int)Actions.RemoveLetter, 90);
+            Controller.AddControlEntry((int)Actions.RemoveLetter, (int)Controller.ControlKey.PadB);
+            Controller.AddControlEntry((int)Actions.RemoveLetter, (int)Controller.ControlKey.Keyboard + (int)Keys.Insert);
             Controller.DeclareGameAction((int)Actions.Place);
-            Controller.AddControlEntry((int)Actions.Place, 3);
-            Controller.AddControlEntry((int)Actions.Place, 91);
+            Controller.AddControlEntry((int)Actions.Place, (int)Controller.ControlKey.PadY);
+            Controller.AddControlEntry((int)Actions.Place, (int)Controller.ControlKey.Keyboard + (int)Keys.Delete);
             Controller.DeclareGameAction((int)Actions.Shuffle);
-            Controller.AddControlEntry((int)Actions.Shuffle, 2);
-            Controller.AddControlEntry((int)Actions.Shuffle, 81);
+            Controller.AddControlEntry((int)Actions.Shuffle, (int)Controller.ControlKey.PadX);
+            Controller.AddControlEntry((int)Actions.Shuffle, (int)Controller.ControlKey.Keyboard + (int)Keys.Home);
         }
 
         public WordPuzzleGame()
@@ -340,10 +340,10 @@ namespace GameSample
                         }
                         Controller controller=TheGame.Get.Players[I];
                         // Controller navigation
-                        int dX = controller.GetAxisChange(12);
+                        int dX = controller.GetAxisChange((int)TheGame.Actions.DirectionalX);
                         // The Y axis is negated so that the direction of the stick matches the
                         // board's row order.
-                        int dY = -controller.GetAxisChange(13);
+                        int dY = -controller.GetAxisChange((int)TheGame.Actions.DirectionalY);
                         // Check navigation boundaries
                         mg.activeSelections[I] = new Vector2(
                             MathHelper.Clamp((dX + mg.activeSelections[I].X), 0f, NumRows - 1),
@@ -360,7 +360,7 @@ namespace GameSample
                         // pressing it on a tile placed this turn takes that tile back.
                         if (mg.blocks[actX][actY] == null)
                         {
-                            if (controller.getBool(10, true) && mg.hands[I].Count > 0)
+                            if (controller.getBool((int)TheGame.Actions.MainAction, true) && mg.hands[I].Count > 0)
                             {
                                 // activeLetters[I] has to be a valid index here; it is clamped
                                 // after every removal and wrapped at the end of each update.
@@ -384,7 +384,7 @@ namespace GameSample
                             if (mg.newBlocks.Contains(mg.blocks[actX][actY]))
                             {
                                 if (controller.getBool((int)WordPuzzleGame.Actions.RemoveLetter, true) ||
-                                    controller.getBool(10, true))
+                                    controller.getBool((int)TheGame.Actions.MainAction, true))
                                 {
                                     Block block = mg.blocks[actX][actY];
                                     mg.blocks[actX][actY] = null;
@@ -495,7 +495,7 @@ namespace GameSample
                     {
                         bool endGame = false;
                         // Debug shortcut that ends the game; it is off in final builds.
-                        if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey(127))
+                        if (!PlatformModule.IsFinal && InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Keys.R))
                             endGame = true;
                         // The game ends when the bag and every hand are empty and no tiles from
                         // the current turn are left on the board.

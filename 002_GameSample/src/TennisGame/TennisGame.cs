@@ -210,7 +210,7 @@ namespace GameSample.TennisGame
             }
             else
             {
-                if (players[servingPlayer].Controller.getBool(10, true))
+                if (players[servingPlayer].Controller.getBool((int)TheGame.Actions.MainAction, true))
                 {
                     if (!players[servingPlayer].Served)
                     {
