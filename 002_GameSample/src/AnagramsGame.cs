@@ -349,9 +349,8 @@ namespace GameSample
         {
             controlsText.Text.Clear();
             controlsText.Text.Append("Current word: " + (currentTurn + 1) + "/" + WordsLimit + "\n");
-            // These characters are glyphs in the UI font, not printable text, and they label the
-            // controller buttons.
-            controlsText.Text.Append('\u0080' + " Browse letters\n" + '\u0087' + " Pick letter\n" + '\u0089' + " Remove letter\n" + '\u0088' + " Confirm word\n" + '\u0086' + " Give up\n");
+            // The pad glyphs of the UI font label the controller buttons.
+            controlsText.Text.Append(Fonts.XboxLeftStick + " Browse letters\n" + Fonts.XboxA + " Pick letter\n" + Fonts.XboxB + " Remove letter\n" + Fonts.XboxY + " Confirm word\n" + Fonts.XboxX + " Give up\n");
             
             controlsText.ProcessText();
         }

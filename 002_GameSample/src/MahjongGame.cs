@@ -296,7 +296,7 @@ namespace GameSample
                 AddState(new IntroductionState(this, mahjong));
                 AddState(new PlayingState(this));
                 FindStateByType<IntroductionState>().nextState = FindStateByType<PlayingState>();
-                FindStateByType<IntroductionState>().introductionText = "Find two matching tiles to remove them. Clear the board to win the game. Use \u0080 left stick to navigate the board and \u0087 to select tiles.";
+                FindStateByType<IntroductionState>().introductionText = "Find two matching tiles to remove them. Clear the board to win the game. Use " + Fonts.XboxLeftStick + " left stick to navigate the board and " + Fonts.XboxA + " to select tiles.";
                 AddState(new GameFinishedState(this, mahjong));
             }
 

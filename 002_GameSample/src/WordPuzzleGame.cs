@@ -289,15 +289,15 @@ namespace GameSample
         {
             controlsText.Text.Clear();
             controlsText.Text.Append("Letters left: " + bag.Count + "\n");
-            controlsText.Text.Append('\u0080' + " Navigate\n"
-                + '\u0081' + " Browse letters\n"
-                + '\u0087' + " Place letter\n"
-                + '\u0089' + " Remove letter\n"
-                + '\u0088' + " Confirm word\n");
+            controlsText.Text.Append(Fonts.XboxLeftStick + " Navigate\n"
+                + Fonts.XboxRightStick + " Browse letters\n"
+                + Fonts.XboxA + " Place letter\n"
+                + Fonts.XboxB + " Remove letter\n"
+                + Fonts.XboxY + " Confirm word\n");
             if (!endGame)
-                controlsText.Text.Append('\u0086' + " Shuffle letters");
+                controlsText.Text.Append(Fonts.XboxX + " Shuffle letters");
             else
-                controlsText.Text.Append('\u0086' + " End game");
+                controlsText.Text.Append(Fonts.XboxX + " End game");
             controlsText.ProcessText();
         }
 

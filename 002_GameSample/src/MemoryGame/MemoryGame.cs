@@ -109,7 +109,7 @@ namespace GameSample.MemoryGame
 			
 			messageText.PositionModifier += new Vector2(0, 60);
 			messageText.Text.Clear();
-			messageText.Text.Append("Find two matching tiles to clear them. Uncover them all to win the game. Use " + '\u0080' + " left stick to navigate the board and " + '\u0087' + " to select tiles.");
+			messageText.Text.Append("Find two matching tiles to clear them. Uncover them all to win the game. Use " + Fonts.XboxLeftStick + " left stick to navigate the board and " + Fonts.XboxA + " to select tiles.");
 			messageText.ProcessText();
 			messageComponent.PlayAnimationSet("show2");
 
