@@ -10,8 +10,8 @@ namespace GameSample
     public enum KeyMapping
     {
         // Read as a vector (getVector2).
-        LeftStickX = Controller.ControlKey.PadLeftStick,
-        RightControlX = Controller.ControlKey.KeyboardArrows,
+        LeftStick = Controller.ControlKey.PadLeftStick,
+        Arrows = Controller.ControlKey.KeyboardArrows,
         // Read as buttons (getBool).
         RightTrigger = Controller.ControlKey.PadRightTrigger,
         A = Controller.ControlKey.Keyboard + (int)Keys.A,
@@ -19,10 +19,10 @@ namespace GameSample
         W = Controller.ControlKey.Keyboard + (int)Keys.W,
         C = Controller.ControlKey.Keyboard + (int)Keys.C,
         Start = Controller.ControlKey.PadStart,
-        // Read as axes (GetAxisChange): the right and down ends of the arrow keys and the d-pad.
-        ArrowRight = Controller.ControlKey.KeyboardArrowsLeftRight,
-        DPadRight = Controller.ControlKey.PadDirectionalAxisX,
-        ArrowDown = Controller.ControlKey.KeyboardArrowsUpDown,
-        DPadDown = Controller.ControlKey.PadDirectionalAxisY,
+        // Read as axes (GetAxisChange): the arrow keys and the d-pad, one axis each.
+        ArrowsLeftRight = Controller.ControlKey.KeyboardArrowsLeftRight,
+        DPadAxisX = Controller.ControlKey.PadDirectionalAxisX,
+        ArrowsUpDown = Controller.ControlKey.KeyboardArrowsUpDown,
+        DPadAxisY = Controller.ControlKey.PadDirectionalAxisY,
     }
 }

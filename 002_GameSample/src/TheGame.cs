@@ -73,17 +73,17 @@ namespace GameSample
 			// Each action must be declared before entries are added to it; each action here is
 			// bound to two inputs, one from each input scheme.
 			Controller.DeclareGameAction((int)Actions.Movement);
-			Controller.AddControlEntry( (int)Actions.Movement, (int)KeyMapping.LeftStickX );
-			Controller.AddControlEntry( (int)Actions.Movement, (int)KeyMapping.RightControlX );
+			Controller.AddControlEntry( (int)Actions.Movement, (int)KeyMapping.LeftStick );
+			Controller.AddControlEntry( (int)Actions.Movement, (int)KeyMapping.Arrows );
 			Controller.DeclareGameAction((int)Actions.MainAction);
 			Controller.AddControlEntry( (int)Actions.MainAction, (int)KeyMapping.RightTrigger );
 			Controller.AddControlEntry( (int)Actions.MainAction, (int)KeyMapping.A );
 			Controller.DeclareGameAction((int)Actions.DirectionalX);
-			Controller.AddControlEntry( (int)Actions.DirectionalX, (int)KeyMapping.ArrowRight );
-			Controller.AddControlEntry( (int)Actions.DirectionalX, (int)KeyMapping.DPadRight );
+			Controller.AddControlEntry( (int)Actions.DirectionalX, (int)KeyMapping.ArrowsLeftRight );
+			Controller.AddControlEntry( (int)Actions.DirectionalX, (int)KeyMapping.DPadAxisX );
 			Controller.DeclareGameAction((int)Actions.DirectionalY);
-			Controller.AddControlEntry( (int)Actions.DirectionalY, (int)KeyMapping.ArrowDown );
-			Controller.AddControlEntry( (int)Actions.DirectionalY, (int)KeyMapping.DPadDown );
+			Controller.AddControlEntry( (int)Actions.DirectionalY, (int)KeyMapping.ArrowsUpDown );
+			Controller.AddControlEntry( (int)Actions.DirectionalY, (int)KeyMapping.DPadAxisY );
 			Controller.DeclareGameAction((int)Actions.Target);
 			Controller.AddControlEntry( (int)Actions.Target, (int)KeyMapping.Q );
 			Controller.AddControlEntry( (int)Actions.Target, (int)KeyMapping.W );
