@@ -273,7 +273,7 @@ namespace GameSample
 
         int numPlayers;
 
-        static Model AnagramsLevel;
+        static Model anagramsLevel;
         static SceneEnvironment environment;
         static LightRig lightRig;
         #endregion
@@ -282,7 +282,7 @@ namespace GameSample
 
         public static void LoadContent()
         {
-            AnagramsLevel = TheGame.Get.Content.Load<Model>("Level/level_memory");
+            anagramsLevel = TheGame.Get.Content.Load<Model>("Level/level_memory");
             environment = TheGame.Get.Content.Load<SceneEnvironment>("Level/Mahjong_environment");
             lightRig = TheGame.Get.Content.Load<LightRig>("Level/Memory_Light_Rig");
 
@@ -365,7 +365,7 @@ namespace GameSample
             #endregion
 
             GameObject levelGO = new GameObject();
-            new ModelComponent(levelGO, AnagramsLevel);
+            new ModelComponent(levelGO, anagramsLevel);
 
             
             GraphicsModule.Get.SceneInterface.LightManager.Submit(lightRig);
@@ -441,7 +441,6 @@ namespace GameSample
             string anagram = "";
             {
                 string temp = theWord;
-                anagram = "";
                 
                 // This shuffles by repeatedly removing a random remaining character. The result
                 // can equal the word itself.
@@ -493,36 +492,34 @@ namespace GameSample
 
         void UpdateHands()
         {
-            AnagramsGame g = this;
-
-            for (int i = 0; i < g.numPlayers; i++)
+            for (int i = 0; i < numPlayers; i++)
             {
-                int index = g.numPlayers == 1 ? i : (1 - i);
-                for (int j = 0; j < g.hands[i].Count; j++)
+                int index = numPlayers == 1 ? i : (1 - i);
+                for (int j = 0; j < hands[i].Count; j++)
                 {
-                    Block b = g.hands[i][j];
+                    Block b = hands[i][j];
                     // Blocks are spaced one unit apart in x, for example j = 3 gives x = -7.5. The
                     // row depth depends on the player, and the selected block is pulled 0.4 toward
                     // the camera.
-                    b.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-10.5f + j * 1, 0, (index == 0 ? 2f :9f) + (j == g.activeLetters[i] ? -0.4f : 0));
+                    b.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-10.5f + j * 1, 0, (index == 0 ? 2f :9f) + (j == activeLetters[i] ? -0.4f : 0));
                     b.FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3(0, 0, 0);
                 }
             }
 
-            for (int i = 0; i < g.numPlayers; i++)
+            for (int i = 0; i < numPlayers; i++)
             {
-                int index = g.numPlayers == 1 ? i : (1 - i);
-                for (int j = 0; j < g.words[i].Count; j++)
+                int index = numPlayers == 1 ? i : (1 - i);
+                for (int j = 0; j < words[i].Count; j++)
                 {
-                    Block b = g.words[i][j];
+                    Block b = words[i][j];
                     b.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-10.5f + j * 1, 0, index == 0 ? 4f : 10f);
                     // In two-player games, word blocks are raised to y = 1 and flipped by pi
                     // around X.
-                    if (g.numPlayers == 2)
+                    if (numPlayers == 2)
                     {
                         b.FindComponentByType<PosRotScaleComponent>().Position =
                             b.FindComponentByType<PosRotScaleComponent>().Position.SetY(1);
-                        b.FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3((float)Math.PI, 0, 0);
+                        b.FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3(MathHelper.Pi, 0, 0);
                     }
                 }
             }

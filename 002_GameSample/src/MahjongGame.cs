@@ -32,7 +32,7 @@ namespace GameSample
         static Model[] arrowModels = new Model[MaxPlayers];
         static Model[] markerModels = new Model[MaxPlayers];
         static Model blockBack;
-        static Model MahjongLevel;
+        static Model mahjongLevel;
         static SceneEnvironment environment;
         static LightRig lightRig;
 
@@ -42,7 +42,7 @@ namespace GameSample
         /// </summary>
         public static void LoadContent()
         {
-            MahjongLevel = TheGame.Get.Content.Load<Model>("Level/level_Memory");
+            mahjongLevel = TheGame.Get.Content.Load<Model>("Level/level_Memory");
             environment = TheGame.Get.Content.Load<SceneEnvironment>("Level/Mahjong_environment");
             lightRig = TheGame.Get.Content.Load<LightRig>("Level/Memory_Light_Rig");
             blockBack = TheGame.Get.Content.Load<Model>("Mahjong/box");
@@ -59,10 +59,10 @@ namespace GameSample
                 {
                     foreach (ModelMeshPart part in mesh.MeshParts)
                     {
-                        var basic = (SynapseGaming.LightingSystem.Effects.BaseMaterialEffect)part.Effect;
+                        var material = (SynapseGaming.LightingSystem.Effects.BaseMaterialEffect)part.Effect;
                         // Each tile model gets its own diffuse texture, matched by the same
                         // number.
-                        basic.DiffuseMapTexture = TheGame.Get.Content.Load<Texture2D>("Mahjong/t" + (i + 1));
+                        material.DiffuseMapTexture = TheGame.Get.Content.Load<Texture2D>("Mahjong/t" + (i + 1));
                     }
                 }
             }
@@ -81,7 +81,7 @@ namespace GameSample
             // Level
 
             GameObject level = new GameObject();
-            ModelComponent levelModelComponent = new ModelComponent(level, MahjongLevel);
+            ModelComponent levelModelComponent = new ModelComponent(level, mahjongLevel);
 
             GraphicsModule.Get.SceneInterface.LightManager.Submit(lightRig);
 

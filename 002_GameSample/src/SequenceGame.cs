@@ -54,7 +54,7 @@ namespace GameSample
         const int FirstRoundBlocks = 4;
         
         static Model[] blockModels = new Model[4];
-        static Model SequenceLevel;
+        static Model sequenceLevel;
         static SceneEnvironment environment;
         static LightRig lightRig;
 
@@ -78,7 +78,7 @@ namespace GameSample
         float finishingTime;
         bool scoreCounted;
 
-        UIComponent aContinue;
+        UIComponent continueComponent;
         /// <summary>
         /// Static content and input bindings are shared by all instances, so this must run before
         /// the first constructor.
@@ -89,7 +89,7 @@ namespace GameSample
             blockModels[1] = TheGame.Get.Content.Load<Model>("Blocks/BlockB");
             blockModels[2] = TheGame.Get.Content.Load<Model>("Blocks/BlockX");
             blockModels[3] = TheGame.Get.Content.Load<Model>("Blocks/BlockY");
-            SequenceLevel = TheGame.Get.Content.Load<Model>("Level/level_Memory");
+            sequenceLevel = TheGame.Get.Content.Load<Model>("Level/level_Memory");
             environment = TheGame.Get.Content.Load<SceneEnvironment>("Level/Memory_environment");
             lightRig = TheGame.Get.Content.Load<LightRig>("Level/Memory_Light_Rig");
             Controller.DeclareGameAction((int)Actions.GuessA);
@@ -114,7 +114,7 @@ namespace GameSample
 
 
             GameObject scene = new GameObject();
-            ModelComponent sceneComponent = new ModelComponent(scene, SequenceLevel);
+            ModelComponent sceneComponent = new ModelComponent(scene, sequenceLevel);
             GraphicsModule.Get.SceneInterface.LightManager.Submit(lightRig);
             GraphicsModule.Get.SceneEnvironment = environment;
             GraphicsModule.Get.bloom.Settings.BaseIntensity = 1.44f;
@@ -151,22 +151,21 @@ namespace GameSample
                 else
                     posRotScale.Scale = new Vector3(0.000002f,0.000002f, 0.000002f);
             }
-            GameObject uiObject = this;
-            aContinue = new UIComponent(uiObject);
+            continueComponent = new UIComponent(this);
 
             Vector2 showAdjustmentContinue = new Vector2(0, 190f);
 
-            UIGroup Ccontinue = new UIGroup(aContinue.Root);
-            UIImage bContinue = new UIImage(aContinue.Root, UIMenu.buttonA);
-            bContinue.Position = new Vector2(-72, 60f)+ showAdjustmentContinue;
-            bContinue.Scale = 0.5f;
-            UIText tContinue = new UIText(Ccontinue, "Continue");
-            tContinue.SetFont("small");
-            tContinue.Position = new Vector2(20, 60f) + showAdjustmentContinue;
+            UIGroup continueGroup = new UIGroup(continueComponent.Root);
+            UIImage continueButton = new UIImage(continueComponent.Root, UIMenu.buttonA);
+            continueButton.Position = new Vector2(-72, 60f)+ showAdjustmentContinue;
+            continueButton.Scale = 0.5f;
+            UIText continueText = new UIText(continueGroup, "Continue");
+            continueText.SetFont("small");
+            continueText.Position = new Vector2(20, 60f) + showAdjustmentContinue;
 
             UIAnimation fadeInCont = UIAnimationFactory.CreateFadeInAnimation();
-            fadeInCont.Target = aContinue.Root;
-            aContinue.AddAnimationToSet(fadeInCont, "show");
+            fadeInCont.Target = continueComponent.Root;
+            continueComponent.AddAnimationToSet(fadeInCont, "show");
 
             camera.PosRotScaleComponent.Position=new Vector3(0.915f, 14.31f, -3.17f);
             camera.PosRotScaleComponent.Rotation=new Vector3(0.00f, -1.56f, 0.00f);
@@ -289,7 +288,7 @@ namespace GameSample
                             block.Uncovered = true;
                             SoundModule.Get.playSingleSound(MemoryGame.MemoryGame.turnSound, 1f);
                         }
-                        if (blocksShowingTime > (float)currentRound * 0.7f + 1f + 3f)
+                        if (blocksShowingTime > currentRound * 0.7f + 1f + 3f)
                         {
                             block.Uncovered = false;
                             // Plays a single sound for the whole row turning back, not one per
@@ -299,7 +298,7 @@ namespace GameSample
                         }
 
                     }
-                    if (blocksShowingTime > (float)currentRound * 0.7f + 1f + 3f)
+                    if (blocksShowingTime > currentRound * 0.7f + 1f + 3f)
                     {
                         blocksShowingTime = -1f;
                         blocksHidingTime = 0f;
@@ -426,8 +425,8 @@ namespace GameSample
                     if (checkingTime > 3.5f)
                     {
                         messageComponent.PlayAnimationSet("show3");
-                        aContinue.PlayAnimationSet("show");
-                        aContinue.IsHidden = false;
+                        continueComponent.PlayAnimationSet("show");
+                        continueComponent.IsHidden = false;
 
                         checkingTime = -1f;
                         finishingTime = 0f;
@@ -450,7 +449,7 @@ namespace GameSample
                     {
                         if ((TheGame.Get.Players[0]).getBool((int)UIMenuComponent.MenuGameActionID.Accept, true) || (TheGame.Get.Players.Length > 1 && (TheGame.Get.Players[1]).getBool((int)UIMenuComponent.MenuGameActionID.Accept, true)))
                         {
-                            aContinue.IsHidden = true;
+                            continueComponent.IsHidden = true;
                             finishingTime = -1f;
                             gameFinishedTime = 0;
                         }
@@ -558,7 +557,7 @@ namespace GameSample
                 block.ShowingTime = 0f;
             }
 
-            aContinue.IsHidden = true;
+            continueComponent.IsHidden = true;
             guessedBlocks[0] = guessedBlocks[1] = 0;
         }
     }

@@ -89,11 +89,11 @@ namespace GameSample
 
         static SceneEnvironment environment;
         static LightRig lightRig;
-        static Model WordPuzzleLevel;
+        static Model wordPuzzleLevel;
 
         public static void LoadContent()
         {
-            WordPuzzleLevel = TheGame.Get.Content.Load<Model>("Words/level");
+            wordPuzzleLevel = TheGame.Get.Content.Load<Model>("Words/level");
             environment = TheGame.Get.Content.Load<SceneEnvironment>("Level/Mahjong_environment");
             lightRig = TheGame.Get.Content.Load<LightRig>("Level/Memory_Light_Rig");
             arrowModels[0] = TheGame.Get.Content.Load<Model>("Mahjong/arrow1");
@@ -171,7 +171,7 @@ namespace GameSample
             MusicModule.Get.playRandomFromCurrentSet();
 
             GameObject level = new GameObject();
-            ModelComponent modelComp = new ModelComponent(level, WordPuzzleLevel);
+            ModelComponent modelComp = new ModelComponent(level, wordPuzzleLevel);
 
             GraphicsModule.Get.SceneInterface.LightManager.Submit(lightRig);
             GraphicsModule.Get.SceneEnvironment = environment;
@@ -223,7 +223,7 @@ namespace GameSample
                 ModelComponent mc = new ModelComponent(go, arrowModels[i]);
 
                 go.FindComponentByType<PosRotScaleComponent>().Scale = new Vector3(0.6f, 0.6f, 0.6f);
-                go.FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3((float)Math.PI / 2f, 0f, 0);
+                go.FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3(MathHelper.PiOver2, 0f, 0);
                 arrows[i] = go;
             }
 
@@ -235,10 +235,10 @@ namespace GameSample
             {
                 for (int k = 0; k < letterCounts[letter - 'a']; k++)
                 {
-                Block blo = new Block(letter);
-                bag.Add(blo);
+                Block block = new Block(letter);
+                bag.Add(block);
                 // Tiles that are not in play are parked at x = -100, away from the board.
-                blo.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-100, 0, 0);
+                block.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-100, 0, 0);
                 }
             }
             for (int i = 0; i < numPlayers; i++)
@@ -352,7 +352,7 @@ namespace GameSample
                         Vector3 selectMove = mg.activeSelections[I].ToVector3Y(0);
 
                         mg.arrows[I].FindComponentByType<PosRotScaleComponent>().Position = selectMove + new Vector3(.5f, 1.25f, 1.25f);
-                        mg.arrows[I].FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3((float)Math.PI / 100, (float)Math.PI, 0f);
+                        mg.arrows[I].FindComponentByType<PosRotScaleComponent>().Rotation = new Vector3(MathHelper.Pi / 100, MathHelper.Pi, 0f);
 
                         int actX = mg.activeSelections[I].IntX();
                         int actY = mg.activeSelections[I].IntY();
@@ -413,9 +413,9 @@ namespace GameSample
                                 mg.hands[I].Add(mg.newBlocks.First());
                                 mg.newBlocks.RemoveAt(0);
                             }
-                            foreach (Block blo in mg.hands[I])
+                            foreach (Block block in mg.hands[I])
                             {
-                                blo.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-100, 0, 0);
+                                block.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-100, 0, 0);
                             }
                             while (mg.hands[I].Count > 0)
                             {
@@ -439,9 +439,9 @@ namespace GameSample
                                 mg.hands[I].Add(mg.newBlocks.First());
                                 mg.newBlocks.RemoveAt(0);
                             }
-                            foreach (Block blo in mg.hands[I])
+                            foreach (Block block in mg.hands[I])
                             {
-                                blo.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-100, 0, 0);
+                                block.FindComponentByType<PosRotScaleComponent>().Position = new Vector3(-100, 0, 0);
                             }
                             mg.hands[I].Clear();
                             endTurn = true;
@@ -536,10 +536,10 @@ namespace GameSample
                     for (int i = 1; i < mg.newBlocks.Count; i++)
                     {
                         Vector2 v = new Vector2(mg.newBlocks[i].posX, mg.newBlocks[i].posY);
-                        valoreMinimo.X = (float)Math.Min(valoreMinimo.X, v.X);
-                        valoreMassimo.X = (float)Math.Max(valoreMassimo.X, v.X);
-                        valoreMinimo.Y = (float)Math.Min(valoreMinimo.Y, v.Y);
-                        valoreMassimo.Y = (float)Math.Max(valoreMassimo.Y, v.Y);
+                        valoreMinimo.X = Math.Min(valoreMinimo.X, v.X);
+                        valoreMassimo.X = Math.Max(valoreMassimo.X, v.X);
+                        valoreMinimo.Y = Math.Min(valoreMinimo.Y, v.Y);
+                        valoreMassimo.Y = Math.Max(valoreMassimo.Y, v.Y);
                     }
                     if (valoreMinimo.X != valoreMassimo.X && valoreMinimo.Y != valoreMassimo.Y)
                     {
@@ -668,8 +668,8 @@ namespace GameSample
                     // A run of one letter counts as no word, so a lone tile passes.
                     if (word.Length <= 1)
                         return true;
-                    // The lookup is exact: board letters are lowercase, and stored words keep any
-                    // '\r' they were read with.
+                    // The lookup is exact: board letters are lowercase, and so must the stored words
+                    // be.
                     return dictionary.ContainsKey(word);
                 }
 
