@@ -185,17 +185,17 @@ namespace GameSample
             fadeoutbganim.Target = messageBG;
             messageComponent.AddAnimationToSet(fadeoutbganim, "hide");
 
-            UIAnimation show2anim = UIAnimationFactory.CreateShowMessageAnimation();
-            show2anim.Target = messageText;
-            messageComponent.AddAnimationToSet(show2anim, "show2");
+            UIAnimation show2TextAnim = UIAnimationFactory.CreateShowMessageAnimation();
+            show2TextAnim.Target = messageText;
+            messageComponent.AddAnimationToSet(show2TextAnim, "show2");
+
+            UIAnimation show2BGAnim = UIAnimationFactory.CreateShowMessageAnimation();
+            show2BGAnim.Target = messageBG;
+            messageComponent.AddAnimationToSet(show2BGAnim, "show2");
 
             UIAnimation show3anim = UIAnimationFactory.CreateShowMessageAnimation();
-            show3anim.Target = messageBG;
-            messageComponent.AddAnimationToSet(show3anim, "show2");
-
-            UIAnimation show3aanim = UIAnimationFactory.CreateShowMessageAnimation();
-            show3aanim.Target = messageText;
-            messageComponent.AddAnimationToSet(show3aanim, "show3");
+            show3anim.Target = messageText;
+            messageComponent.AddAnimationToSet(show3anim, "show3");
 
             gameFinishedComponent = new UIGameFinishedComponent(this);
             UIAnimation scoreanim = UIAnimationFactory.CreateFadeInAnimation();

@@ -9,42 +9,42 @@ namespace GameSample
 {
     public class UICreditsMenuComponent : UIMenuComponent
     {
-        static Texture2D CreditsBackground;
+        static Texture2D creditsBackground;
 
         static public void LoadContent()
         {
-            CreditsBackground = TheGame.Get.Content.Load<Texture2D>("menu/options_background");
+            creditsBackground = TheGame.Get.Content.Load<Texture2D>("menu/options_background");
         }
 
         public UICreditsMenuComponent(GameObject owner)
             : base(owner)
         {
-            new D2Image(Root, CreditsBackground);
+            new D2Image(Root, creditsBackground);
 
-            D2Text text3 = new D2Text(Root, "Game development:");
-            text3.SetFont("small");
-            text3.FontSize = 0.83f;
-            text3.Position = new Vector2(0, -110);
+            D2Text developmentCaption = new D2Text(Root, "Game development:");
+            developmentCaption.SetFont("small");
+            developmentCaption.FontSize = 0.83f;
+            developmentCaption.Position = new Vector2(0, -110);
 
-            D2Text text4 = new D2Text(Root, "Alex Example");
-            text4.FontSize = 0.7f;
-            text4.Position = new Vector2(0, -70);
-            D2Text text4b = new D2Text(Root, "as");
-            text4b.SetFont("small");
-            text4b.FontSize = 0.83f;
-            text4b.Position = new Vector2(0, -37);
-            D2Text text4a = new D2Text(Root, "Northwind Interactive");
-            text4a.FontSize = 0.7f;
-            text4a.Position = new Vector2(0, 0);
+            D2Text developerName = new D2Text(Root, "Alex Example");
+            developerName.FontSize = 0.7f;
+            developerName.Position = new Vector2(0, -70);
+            D2Text asText = new D2Text(Root, "as");
+            asText.SetFont("small");
+            asText.FontSize = 0.83f;
+            asText.Position = new Vector2(0, -37);
+            D2Text studioName = new D2Text(Root, "Northwind Interactive");
+            studioName.FontSize = 0.7f;
+            studioName.Position = new Vector2(0, 0);
 
-            D2Text text5 = new D2Text(Root, "Music:");
-            text5.SetFont("small");
-            text5.FontSize = 0.83f;
-            text5.Position = new Vector2(0, 60);
+            D2Text musicCaption = new D2Text(Root, "Music:");
+            musicCaption.SetFont("small");
+            musicCaption.FontSize = 0.83f;
+            musicCaption.Position = new Vector2(0, 60);
 
-            D2Text text6 = new D2Text(Root, "Chris Sample");
-            text6.FontSize = 0.7f;
-            text6.Position = new Vector2(0, 100);
+            D2Text musicianName = new D2Text(Root, "Chris Sample");
+            musicianName.FontSize = 0.7f;
+            musicianName.Position = new Vector2(0, 100);
         }
 
         protected override void ProcessAction(string action)

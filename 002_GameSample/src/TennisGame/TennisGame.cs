@@ -22,8 +22,7 @@ namespace GameSample.TennisGame
     {
         /// <summary>
         /// Both StrikeBall and UpdateServe apply this value as a downward acceleration (4
-        /// units/s²). The literal -2 in StrikeBall is -Gravity/2, so if this value changes those
-        /// literals must change with it.
+        /// units/s²).
         /// </summary>
         const float Gravity = 4;
         public const float FieldWidth = 5.45f;
@@ -204,9 +203,7 @@ namespace GameSample.TennisGame
                     if (groundHits <= 2) SoundModule.Get.playSingleSound(groundSound, 1);
                 }
 
-                GameObject _tennisBall = tennisBall;
-                PosRotScaleComponent _tennisBallPSRC = _tennisBall.FindComponentByType<PosRotScaleComponent>();
-                _tennisBallPSRC.Position = ballPosition;
+                tennisBallPSRC.Position = ballPosition;
             }
             else
             {
@@ -282,7 +279,7 @@ namespace GameSample.TennisGame
             Vector3 ballPositionOffset = ballPosition + ballSpeed * 0.13f;
             ballPositionOffset.Y += 0.0338f;
 
-            bool sw;
+            bool strikeRight;
 
             // A return is triggered when the ball is within 1 unit of the receiver in both X and Z
             // and below height 3, only once per approach, and only after the serve has been
@@ -293,10 +290,10 @@ namespace GameSample.TennisGame
                 ballReceivedTime = 0;
 
                 players[z].CanSwing = true;
-                sw = (ballPositionOffset.X > players[z].PSRC.Position.X);
-                if (players[z].IsOnTheOtherSide) sw = !sw;
+                strikeRight = (ballPositionOffset.X > players[z].PSRC.Position.X);
+                if (players[z].IsOnTheOtherSide) strikeRight = !strikeRight;
 
-                if (!sw)
+                if (!strikeRight)
                 {
                     if (ballPositionOffset.Y < 1)
                     {
@@ -363,9 +360,9 @@ namespace GameSample.TennisGame
                             gameFinished = true;
                             gameFinishedTime = 0;
                             messageText.Text.Clear();
-                            int plw = 0;
-                            if (players[1].Score == PointsToWin) plw = 1;
-                            messageText.Text.Append(PlatformModule.GetGamerName(players[plw].Controller));
+                            int winner = 0;
+                            if (players[1].Score == PointsToWin) winner = 1;
+                            messageText.Text.Append(PlatformModule.GetGamerName(players[winner].Controller));
                             messageText.Text.Append(" wins the match!");
                             messageText.ProcessText();
                             messageComponent.PlayAnimationSet("show2");
@@ -391,15 +388,15 @@ namespace GameSample.TennisGame
                 ballSpeed = ballSpeedNorm * 6 * (10 - i + 1) / 11f;
 
                 float targetDist = (targetPos - new Vector3(ballPosition.X, 0, ballPosition.Z)).Length();
-                float tegretTime = targetDist / ballSpeed.Length();
+                float targetTime = targetDist / ballSpeed.Length();
                 float netDist = Math.Abs(ballPosition.Z);
                 float netTime = netDist / Math.Abs(ballSpeed.Z);
 
                 // Chooses the vertical speed so the ball reaches Y = 0 at time t under Gravity 4:
                 // vy = (2t² − y0)/t. For example, y0 = 1 and t = 1 gives vy = 1.
-                ballSpeed.Y = (-ballPosition.Y - -2 * tegretTime * tegretTime) / tegretTime;
+                ballSpeed.Y = (-ballPosition.Y - -Gravity / 2 * targetTime * targetTime) / targetTime;
 
-                float netHeight = ballPosition.Y + ballSpeed.Y * netTime + -2 * netTime * netTime;
+                float netHeight = ballPosition.Y + ballSpeed.Y * netTime + -Gravity / 2 * netTime * netTime;
 
                 if (netHeight >= 1.3f)
                     break;

@@ -139,11 +139,11 @@ namespace GameSample.TennisGame
 
              serveAnim = modelComponent.AnimatedModel.AnimationClips["serve"];
 
-             GameObject temp = new GameObject();
-             // Racket offset from the wrist bone. temp is never added to the scene hierarchy; the
+             GameObject racket = new GameObject();
+             // Racket offset from the wrist bone. racket is never added to the scene hierarchy; the
              // racket is placed in PostUpdate instead.
-             PosRotScaleComponent prsc = new PosRotScaleComponent(temp, new Vector3(-0.798f, 1.599f, -0.033f) + new Vector3(-0.020f, -0.007f, 0), new Vector3(0), new Vector3(1));
-             racketModelComponent = new ModelComponent(temp, racketModel);
+             new PosRotScaleComponent(racket, new Vector3(-0.798f, 1.599f, -0.033f) + new Vector3(-0.020f, -0.007f, 0), Vector3.Zero, Vector3.One);
+             racketModelComponent = new ModelComponent(racket, racketModel);
         }
 
         public override void PostUpdate()
@@ -205,17 +205,17 @@ namespace GameSample.TennisGame
             }
             else
             {
-                float randomizer = 1;
+                float deadZone = 1;
                 // Smaller dead zone while already moving: it keeps following until within 0.3 of
                 // the ball, but only starts from rest beyond 1.
                 if(legsController.Move.X != 0)
-                    randomizer = 0.3f;
+                    deadZone = 0.3f;
 
                 Vector3 ballPosition = ballPositionDelay[0];
-                if (psrc.Position.X > ballPosition.X + randomizer)
+                if (psrc.Position.X > ballPosition.X + deadZone)
                     movement.X = 1;
 				
-                if (psrc.Position.X < ballPosition.X - randomizer)
+                if (psrc.Position.X < ballPosition.X - deadZone)
                     movement.X = -1;
             }
 
@@ -227,16 +227,16 @@ namespace GameSample.TennisGame
 
 
 
-            // Court bounds: |Z| up to 6.53 and |X| up to 5.45; only movement that points further
-            // out is cut.
-            if(psrc.Position.Z > 6.53f)
+            // Court bounds: |Z| up to FieldDepth and |X| up to FieldWidth; only movement that points
+            // further out is cut.
+            if(psrc.Position.Z > TennisGame.FieldDepth)
                 movement.Y = Math.Max(movement.Y, 0);
-            if (psrc.Position.Z < -6.53f)
+            if (psrc.Position.Z < -TennisGame.FieldDepth)
                 movement.Y = Math.Min(movement.Y, 0);
 
-            if (psrc.Position.X > 5.45f)
+            if (psrc.Position.X > TennisGame.FieldWidth)
                 movement.X = Math.Min(movement.X, 0);
-            if (psrc.Position.X < -5.45f)
+            if (psrc.Position.X < -TennisGame.FieldWidth)
                 movement.X = Math.Max(movement.X, 0);
 
             // The net band |Z| < 1 is off limits; each side may only move away from it.
