@@ -187,10 +187,10 @@ namespace GameSample
 
         public void UpdateTimer(double time)
         {
-            // Key 117 acts on the press edge only: it is down now but was not down in the previous
-            // frame.
-            if (InputModule.Get.MainController.getBoolByControlKey(117) &&
-                !InputModule.Get.MainController.getBoolByControlKey(117, true))
+            // The H key acts on the press edge only: it is down now but was not down in the
+            // previous frame.
+            if (InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Keys.H) &&
+                !InputModule.Get.MainController.getBoolByControlKey((int)Controller.ControlKey.Keyboard + (int)Keys.H, true))
             {
                 if (timerTime >= 0)
                 {
